@@ -1,0 +1,8 @@
+using System.Windows;
+
+namespace DC.Control
+{
+    public partial class App : Application
+    {
+    }
+}

@@ -1,0 +1,82 @@
+using System;
+using System.Threading;
+using System.Diagnostics;
+
+using RALNEZO.PosGui2.Enums;
+using RALNEZO.PosGui2.Models;
+using RALNEZO.PosGui2.ViewModels;
+
+namespace RALNEZO.PosGui2
+{
+    class RouteListBox : RouteBox, IDisposable
+	{
+        private readonly Thread _thread;
+
+        public string UserData;
+        private volatile bool needFinish;
+
+        public RouteListBox()
+        {
+            _thread = new Thread(IdleThread);
+            DlgResult = DialogResults.NoInit;
+        }
+
+        public void Process(Object mesData)
+        {
+            _thread.Start(mesData);
+            while (DlgResult == DialogResults.InProcess ||
+                   DlgResult == DialogResults.Init ||
+                   DlgResult == DialogResults.NoInit)
+            {
+                Thread.Sleep(30);
+            }
+        }
+
+        private void IdleThread(Object oMesData)
+        {
+            var mesData = oMesData as MessageData;
+            if (mesData != null)
+            {
+                try
+                {
+                    dialogModel.OnFinish += _dlg_OnFinish;
+                    dialogModel.ShowSetting(mesData.Message, mesData.Caption,
+                                                        mesData.Buttons,
+                                                        mesData.Icon,
+                                                        mesData.TimeoutSec);
+                    dialogModel.ShowListSetting(mesData.Queries);
+                    DlgResult = dialogModel.GetResult();
+                    dialogModel.Visible = true;
+                    while (!needFinish)
+                    {
+                        Thread.Sleep(30);
+                    }
+                }
+                catch (Exception e)
+                {
+                    Trace.TraceError("Error show dialog: {0}", e.Message);
+                    DlgResult = DialogResults.Error;
+                }
+            }
+        }
+
+        void _dlg_OnFinish(DialogResults dlgResult)
+        {
+            DlgResult = dlgResult;
+            UserData = dialogModel.UserEnter;
+            needFinish = true;
+            dialogModel.OnFinish -= _dlg_OnFinish;
+        }
+
+        #region IDisposable Members
+        public void Dispose()
+        {
+            if (dialogModel != null)
+            {
+                dialogModel.Close();
+            }
+            _thread.Abort();
+        }
+        #endregion
+    }
+}

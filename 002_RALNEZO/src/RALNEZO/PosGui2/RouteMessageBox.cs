@@ -1,0 +1,83 @@
+using System;
+using System.Threading;
+using System.Diagnostics;
+
+using RALNEZO.PosGui2.Enums;
+using RALNEZO.PosGui2.Models;
+using RALNEZO.PosGui2.ViewModels;
+
+namespace RALNEZO.PosGui2
+{
+
+    class RouteMessageBox : RouteBox, IDisposable
+    {
+        private readonly Thread _thread;
+
+        private bool needFinish;
+
+        public RouteMessageBox()
+        {
+            _thread = new Thread(IdleThread);
+            DlgResult = DialogResults.NoInit;
+            needFinish = false;
+        }
+
+        public void Process(Object mesData)
+        {
+            _thread.Start(mesData);
+            while (DlgResult == DialogResults.InProcess ||
+                   DlgResult == DialogResults.Init ||
+                   DlgResult == DialogResults.NoInit)
+            {
+                Thread.Sleep(30);
+            }
+        }
+
+        private void IdleThread(Object oMesData)
+        {
+            var mesData = oMesData as MessageData;
+            if (mesData != null)
+            {
+                try
+                {
+                    dialogModel.OnFinish += _dlg_OnFinish;
+                    dialogModel.ShowSetting(mesData.Message, mesData.Caption,
+                                                        mesData.Buttons,
+                                                        mesData.Icon,
+                                                        mesData.TimeoutSec);
+                    DlgResult = dialogModel.GetResult();
+                    dialogModel.Visible = true;
+                    while (!needFinish)
+                    {
+                        Thread.Sleep(30);
+                    }
+                }
+                catch (Exception e)
+                {
+                    Trace.TraceError("Error show dialog: {0}", e.Message);
+                    DlgResult = DialogResults.Error;
+                }
+            }
+        }
+
+        void _dlg_OnFinish(DialogResults dlgResult)
+        {
+            DlgResult = dlgResult;
+            needFinish = true;
+            dialogModel.OnFinish -= _dlg_OnFinish;
+        }
+
+        #region IDisposable Members
+        public void Dispose()
+        {
+            if (dialogModel != null)
+            {
+                dialogModel.Close();
+            }
+            _thread.Abort();
+        }
+        #endregion
+
+    }
+
+}

@@ -1,0 +1,87 @@
+using System;
+using System.Threading;
+using System.Windows.Forms;
+
+namespace DC.ServiceGUI
+{
+    /// <summary>
+    /// Runs a choice-list dialog on its own thread while Process blocks until the result is final.
+    /// One instance handles one message, because a thread starts only once.
+    /// </summary>
+    internal class RouteListBox : IDisposable
+    {
+        private readonly Thread _thread;
+        private DialogMessageBox _dlg;
+        private readonly IWin32Window _owner;
+        public volatile DialogMessageBox.Results DlgResult;
+        public String UserData;
+        private volatile bool needFinish;
+
+        public RouteListBox(DialogMessageBox dlg)
+            : this()
+        {
+            _dlg = dlg;
+        }
+        public RouteListBox(IWin32Window owner) : this()
+        {
+            _owner = owner;
+        }
+        public RouteListBox()
+        {
+            _dlg = null;
+            _owner = null;
+            _thread = new Thread(IdleThread);
+            DlgResult = DialogMessageBox.Results.NoInit;
+        }
+
+
+        public void Process(Object mesData)
+        {
+            _thread.Start(mesData);
+            while (DlgResult == DialogMessageBox.Results.InProcess || 
+                   DlgResult == DialogMessageBox.Results.Init ||
+                   DlgResult == DialogMessageBox.Results.NoInit)
+            {
+                Thread.Sleep(30);
+            }
+        }
+
+        private void IdleThread(Object oMesData)
+        {
+            var mesData = oMesData as MessageData;
+            if (mesData == null) return;
+            if (_dlg == null) _dlg = new DialogMessageBox();
+            _dlg.OnFinish   += _dlg_OnFinish;
+            _dlg.ShowSetting(mesData.Message, mesData.Caption, mesData.Buttons, mesData.Icon, mesData.TimeoutSec);
+            // Queries holds the choices, one per line after MessageData's ';' conversion.
+            _dlg.ShowListSetting(mesData.Queries);
+            DlgResult = _dlg.GetResult();
+            _dlg.NeedShow(_owner);
+            // Keeps the thread alive until OnFinish reports the end of the dialog.
+            while (!needFinish)
+            {
+                Thread.Sleep(30);
+            }
+
+        }
+
+        /// <summary>
+        /// Stores the final result and the user's choice as entered text, then lets the worker
+        /// thread end.
+        /// </summary>
+        void _dlg_OnFinish(DialogMessageBox.Results dlgResult)
+        {
+            DlgResult = dlgResult;
+            UserData  = _dlg.UserEnter;
+            needFinish = true;
+        }
+
+
+
+        public void Dispose()
+        {
+            if (_dlg != null) _dlg.Close();
+            _thread.Abort();
+        }
+    }
+}

@@ -1,0 +1,14 @@
+namespace EmailPlugIn.Enums
+{
+    /// <summary>
+    /// Формат вложенного файла
+    /// </summary>
+    public enum AttachmentFileType
+    {
+        /// <summary>
+        /// SetPlugin and UpdateConguration treat any value other than LOG as ZIP.
+        /// </summary>
+        LOG,
+        ZIP
+    }
+}

@@ -1,0 +1,8 @@
+using System.Windows;
+
+namespace WpfCommonInstaller
+{
+    public partial class App : Application
+    {
+    }
+}
