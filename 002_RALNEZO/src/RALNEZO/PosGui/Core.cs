@@ -8,7 +8,7 @@ using System.Reflection;
 using System.Text;
 using System.Threading;
 using System.Xml;
-using RALNEZO.Errors;
+using static RALNEZO.PosGui.Errors;
 
 namespace RALNEZO.PosGui
 {
@@ -106,11 +106,19 @@ namespace RALNEZO.PosGui
 
         /// <summary>
         /// Handles one connection from accept to close, then puts the tray icon back to the
-        /// listening state.
+        /// listening state. A worker still waiting in accept when the listener stops just ends.
         /// </summary>
         private void Worker(object oListener)
         {
-            TcpClient client = (oListener as TcpListener).AcceptTcpClient();
+            TcpClient client;
+            try
+            {
+                client = (oListener as TcpListener).AcceptTcpClient();
+            }
+            catch (SocketException)
+            {
+                return;
+            }
             MakeTransaction(client);
             _parentForm.ModifyIcon(Form1.Icons.Listen);
         }

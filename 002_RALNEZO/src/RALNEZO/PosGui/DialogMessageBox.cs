@@ -79,6 +79,21 @@ namespace RALNEZO.PosGui
 			Close = 306
 		}
 
+		/// <summary>
+		/// Коды результата в ответе клиенту (MessageData.Ebuttons), Close - ответ не отправляется
+		/// </summary>
+		public enum DlgRetVal
+		{
+			Ok = 1,
+			Yes = 2,
+			Cancel = 4,
+			No = 8,
+			Timeout = 0x10,
+			None = 0x20,
+			Error = 0x40,
+			Close = 306
+		}
+
 		#region variables
 		/// <summary>
 		/// Таймер
@@ -129,7 +144,14 @@ namespace RALNEZO.PosGui
 
 			// Reading Handle creates the native window here, so InvokeRequired gives the right
 			// answer for calls that later arrive from the timer thread.
-			SetForegroundWindow(Handle);
+			try
+			{
+				SetForegroundWindow(Handle);
+			}
+			catch (EntryPointNotFoundException)
+			{
+				// user32 is absent outside Windows (Mono); the window is still created above.
+			}
 			
 			_oTimer = new System.Timers.Timer();
 			// Elapsed runs on a thread-pool thread, since no SynchronizingObject is set, so
@@ -188,14 +210,15 @@ namespace RALNEZO.PosGui
 			}
 			else
 			{
-				// Resets a reused instance: no result, no buttons mapped, an empty list and mask,
-				// and a 10-tick countdown at 1000 ms.
+				// Resets a reused instance: no result, no buttons mapped (enabled again after an
+				// edit), an empty list and mask, and a 10-tick countdown at 1000 ms.
 				modeWindow = MODE.NONE;
 				Visible = false;
 				DialogReturn = Results.NoInit;
 				_button1 = Results.None;
 				_button2 = Results.None;
 				_button3 = Results.None;
+				button1.Enabled = button2.Enabled = button3.Enabled = true;
 				listBox1.Visible = false;
 				listBox1.Items.Clear();
                 this.maskedTextBox1.Visible = false;
@@ -354,9 +377,8 @@ namespace RALNEZO.PosGui
 				}
 			}else
 			{
-				// The caller must pass at least one non-empty line. Otherwise the list is empty
-				// and setting SelectedIndex to 0 below throws. Lines split from "\r\n" keep their
-				// trailing '\r'.
+				// An empty list keeps no selection (SelectedIndex -1 gives UserEnter "0"). Lines
+				// split from "\r\n" keep their trailing '\r'.
 				String[] aa = queries.Split(new[]{'\n'}, StringSplitOptions.RemoveEmptyEntries);
 				listBox1.Items.Clear();
 
@@ -370,7 +392,8 @@ namespace RALNEZO.PosGui
 
                 
                 listBox1.Visible = true;
-                listBox1.SelectedIndex = 0;
+                if (listBox1.Items.Count > 0)
+                    listBox1.SelectedIndex = 0;
 				modeWindow = MODE.LIST;
 
 			}

@@ -16,7 +16,8 @@ namespace RALNEZO.PosGui
             Message,
             List,
             Edit,
-            Print
+            Print,
+            Close = 7
         }
 
         [Flags]

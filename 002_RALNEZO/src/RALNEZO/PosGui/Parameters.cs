@@ -25,7 +25,7 @@ namespace RALNEZO.PosGui
 
         public Parameters()
         {
-            ListenAddress = new IPEndPoint(0x7f000001, 5500);
+            ListenAddress = new IPEndPoint(IPAddress.Loopback, 5500);
             CodePage = 1251;
             ReadTimeoutms = 500;
             // -1 for position, size and font size means "not set in the config".

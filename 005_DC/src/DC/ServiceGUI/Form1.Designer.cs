@@ -1,4 +1,4 @@
-namespace DC.ServiceGUI
+namespace RALNEZO.PosGui
 {
     partial class Form1
     {

@@ -5,7 +5,7 @@ using System.Reflection;
 using System.IO;
 using System.Windows.Forms;
 
-namespace DC.ServiceGUI
+namespace RALNEZO.PosGui
 {
     public partial class Form1 : Form
     {
@@ -33,7 +33,7 @@ namespace DC.ServiceGUI
 
 
         private const char _pathSplitter = ';';
-        private DC.ServiceGUI.Properties.Settings sets = new Properties.Settings();
+        private DC.PosGui2.Properties.Settings sets = new DC.PosGui2.Properties.Settings();
 
         /// <summary>
         /// Uses the last entry of the ';'-separated CSINSTALL variable, so "A;B" gives "B". Falls

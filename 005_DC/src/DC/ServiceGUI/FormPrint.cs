@@ -1,7 +1,7 @@
 using System;
 using System.Windows.Forms;
 
-namespace DC.ServiceGUI
+namespace RALNEZO.PosGui
 {
     public partial class FormPrint : Form
     {

@@ -2,7 +2,7 @@ using System;
 using System.Threading;
 using System.Windows.Forms;
 
-namespace DC.ServiceGUI
+namespace RALNEZO.PosGui
 {
     static class Program
     {
