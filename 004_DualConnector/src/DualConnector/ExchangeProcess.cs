@@ -113,7 +113,7 @@ namespace DualConnector
                 processDevice.GetResponse(Response as SAPacket);
 
                 // print action
-                if (!processDevice.IsTerminal && !string.IsNullOrEmpty(Response.ReceiptData) && config.Devices[0].Type == DeviceParameters.Type.TERMINAL)
+                if (!processDevice.IsTerminal && !string.IsNullOrEmpty(Response.ReceiptData) && config.Devices[0].Type == DeviceType.TERMINAL)
                 {
                     ProcessDevice processPrint = new ProcessDevice( config, ShowWindowCallBack, timeoutms);
 

@@ -24,7 +24,7 @@ namespace DC.Shared.Infrastructure
             return (3 + len);
         }
 
-        private static bool CheckFieldBinary(ESAField nField)
+        internal static bool CheckFieldBinary(ESAField nField)
         {
             switch (nField)
             {

@@ -46,7 +46,7 @@ namespace DC.Shared.Models
         public OutputConfigModel Output { get; set; }
 
         [XmlElement("SERVERPORT")]
-        public string ServiceIpAddres { get { return serviceIpAddres; } set { serviceIpAddres = "127.0.0.1:" + value; } }
+        public string ServiceIpAddres { get { return serviceIpAddres; } set { serviceIpAddres = value != null && value.Contains(":") ? value : "127.0.0.1:" + value; } }
 
         #endregion
 

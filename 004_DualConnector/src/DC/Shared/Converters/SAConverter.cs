@@ -149,7 +149,7 @@ namespace DC.Shared.Converters
             // Only the first configured device supplies the connection settings.
             if ( ( config != null ) && ( config.Devices != null ) && ( config.Devices.Length > 0 ) && ( config.Devices[0].Connection != null ) )
             {
-                if ( ( config.Devices[0].Connection.Type == ConnectionType.SERIAL ) )
+                if ( ( config.Devices[0].Connection.Type == ConnectionType.COM ) )
                 {
                     // Keeps only the first run of digits in the port name, e.g. "COM3" becomes
                     // "3". If there is no digit at all, the result is an empty string.
