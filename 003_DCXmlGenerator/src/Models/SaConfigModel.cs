@@ -4,12 +4,14 @@ using System.Xml.Serialization;
 namespace DC.XmlGenerator.Models
 {
     /// <summary>
-    /// The properties carry no XmlElement names, so they serialize under their C# names.
+    /// Element names as every reader of DualConnector.xml expects them.
     /// </summary>
     [Serializable]
     public class SaConfigModel
     {
+        [XmlElement("WAITACK")]
         public int WaitAck { get; set; }
+        [XmlElement("WAITPACKET")]
         public int WaitPacket { get; set; }
     }
 }

@@ -303,9 +303,9 @@ namespace DC.XmlGenerator.Forms.FullConfig
 
 		private void OnLoaded(object sender, EventArgs e)
 		{
-			// In a mask, '/' stands for the current culture's date separator, so the octet
-			// separator shown varies with the culture. The parsing code accepts both '.' and ','.
-			IpAddressMaskedTextBox.Mask = "990/990/990/990";
+			// The dots are escaped: in a mask '.' and '/' stand for the culture's decimal and date
+			// separators, which the address check would not split on. It also accepts ','.
+			IpAddressMaskedTextBox.Mask = @"990\.990\.990\.990";
 			IpAddressMaskedTextBox.PromptChar = '_';
 			IpAddressMaskedTextBox.HidePromptOnLeave = true;
 			IpAddressMaskedTextBox.ValidatingType = typeof(System.Net.IPAddress);

@@ -172,7 +172,7 @@ namespace DC.XmlGenerator.Forms.LiteConfig
         {
             // "9" is an optional digit and "0" a required one, so each octet takes 1–3 digits and
             // the port 1–5.
-            IpAddressMaskedTextBox.Mask = "990/990/990/990";
+            IpAddressMaskedTextBox.Mask = @"990\.990\.990\.990";
             IpAddressMaskedTextBox.PromptChar = '_';
             IpAddressMaskedTextBox.HidePromptOnLeave = true;
             IpAddressMaskedTextBox.ValidatingType = typeof(System.Net.IPAddress);
