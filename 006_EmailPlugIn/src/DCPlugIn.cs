@@ -27,6 +27,11 @@ namespace EmailPlugIn
         const string _configFileName = "EmailPlugIn.xml";
 
         private string logsPath;
+
+        /// <summary>
+        /// Folder whose DualConnector*.log files are mailed.
+        /// </summary>
+        internal string LogsPath => logsPath;
         private string errorMsg;
 
         public DCPlugIn()
@@ -59,7 +64,7 @@ namespace EmailPlugIn
 
         /// <summary>
         /// Config is always read from the install folder, whatever logsPath is; a missing file
-        /// makes Load throw, not return false.
+        /// gives false.
         /// </summary>
         private bool Initialization()
         {
@@ -68,7 +73,13 @@ namespace EmailPlugIn
                 logsPath = DualConnector.Helpers.PathsHelper.GetInstallFolder();
             }
 
-            return _configManager.Load(Path.Combine(DualConnector.Helpers.PathsHelper.GetInstallFolder(), _configFileName));
+            var configFile = Path.Combine(DualConnector.Helpers.PathsHelper.GetInstallFolder(), _configFileName);
+            if (!File.Exists(configFile))
+            {
+                errorMsg = "Не найден файл настроек " + configFile;
+                return false;
+            }
+            return _configManager.Load(configFile);
         }
 
         private string pluginName = "EmailPlugIn";
@@ -112,12 +123,12 @@ namespace EmailPlugIn
         
         /// <summary>
         /// Sends only when the code matches the event chosen in settings: connection test for
-        /// CONNECTION, settlement for SETTLEMENT.
+        /// CONNECTION, settlement for RECONCILIATION.
         /// </summary>
         public void Execute(DualConnector.ISAPacket packet)
         {
             if ((packet.OperationCode == TEST_CONNECTION && _configManager.Configuration.EventSend == EmailPlugIn.Enums.EventType.CONNECTION) ||
-                (packet.OperationCode == SETTLEMENT && _configManager.Configuration.EventSend == EmailPlugIn.Enums.EventType.SETTLEMENT))
+                (packet.OperationCode == SETTLEMENT && _configManager.Configuration.EventSend == EmailPlugIn.Enums.EventType.RECONCILIATION))
             {
                 Execute();
             }
@@ -185,7 +196,7 @@ namespace EmailPlugIn
                     }
 
                     // Если формат вложения файлы
-                    if (_configManager.Configuration.Format == EmailPlugIn.Enums.AttachmentFileType.FILE)
+                    if (_configManager.Configuration.Format == EmailPlugIn.Enums.AttachmentFileType.LOG)
                     {
                         // Top folder only, names "DualConnector*.log"; with no match nothing is
                         // attached and no mail goes out.

@@ -182,9 +182,9 @@ namespace EmailPlugIn.Forms
                 // so the test uses unsaved edits.
                 UpdateConguration();
 
-                // FileMode.Create truncates any existing DualConnector.log in the current
-                // directory and replaces it with the sample line.
-                using (FileStream stream = new FileStream("DualConnector.log", FileMode.Create))
+                // FileMode.Create truncates any existing DualConnector.log in the folder whose logs
+                // Execute mails and replaces it with the sample line.
+                using (FileStream stream = new FileStream(Path.Combine(emailPlugin.LogsPath, "DualConnector.log"), FileMode.Create))
                 {
                     byte[] msg = Encoding.ASCII.GetBytes("Test DualConnector Log.");
 
