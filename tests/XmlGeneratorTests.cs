@@ -59,7 +59,7 @@ namespace DC.Tests
             return captions;
         }
 
-        public static T Get<T>(this Form form, string name) where T : Control => (T)form.Controls.Find(name, true).Single();
+        public static T Get<T>(this Form form, string name) where T : System.Windows.Forms.Control => (T)form.Controls.Find(name, true).Single();
 
         public static void Choose(this Form form, string combo, object item)
         {

@@ -335,29 +335,30 @@ namespace DC.Control
                 file = _configFileNameOld;
             if (_configManager.Load(file))
             {
-                // Only the first device of the old config is imported. The rest of the shared
-                // config keeps its current values.
-                _config.Configuration.Type = _configManager.Configuration.Devices[0].Type;
-                _config.Configuration.Port = _configManager.Configuration.Devices[0].Connection.Port;
-                _config.Configuration.Baudrate = _configManager.Configuration.Devices[0].Connection.Baudrate;
-                _config.Configuration.IpAddres = _configManager.Configuration.Devices[0].Connection.IpAddres;
-                _config.Configuration.connectionType = _configManager.Configuration.Devices[0].Connection.Type;
+                // Only the first device of the old config is imported, into the config on screen.
+                // The rest of it keeps its current values.
+                ServiceConfigurationModel configuration = _configs.ElementAt(ComboboxGetSelectedIndex(TerminalIDComboBox)).Configuration;
+                configuration.Type = _configManager.Configuration.Devices[0].Type;
+                configuration.Port = _configManager.Configuration.Devices[0].Connection.Port;
+                configuration.Baudrate = _configManager.Configuration.Devices[0].Connection.Baudrate;
+                configuration.IpAddres = _configManager.Configuration.Devices[0].Connection.IpAddres;
+                configuration.connectionType = _configManager.Configuration.Devices[0].Connection.Type;
 
-                _config.Configuration.LogType = _configManager.Configuration.LogConfig.LogType;
-                _config.Configuration.Path = _configManager.Configuration.LogConfig.Path;
-                _config.Configuration.ClearTime = _configManager.Configuration.LogConfig.ClearTime;
+                configuration.LogType = _configManager.Configuration.LogConfig.LogType;
+                configuration.Path = _configManager.Configuration.LogConfig.Path;
+                configuration.ClearTime = _configManager.Configuration.LogConfig.ClearTime;
 
                 if (_configManager.Configuration.Devices[0].GuiConfigSpecified)
-                    _config.Configuration.IpAddresGui = _configManager.Configuration.Devices[0].GuiConfig.IpAddres;
+                    configuration.IpAddresGui = _configManager.Configuration.Devices[0].GuiConfig.IpAddres;
                 else
-                    _config.Configuration.IpAddresGui = null;
+                    configuration.IpAddresGui = null;
 
-                _config.Configuration.WaitAck = _configManager.Configuration.Devices[0].Sa.WaitAck;
-                _config.Configuration.WaitPacket = _configManager.Configuration.Devices[0].Sa.WaitPacket;
+                configuration.WaitAck = _configManager.Configuration.Devices[0].Sa.WaitAck;
+                configuration.WaitPacket = _configManager.Configuration.Devices[0].Sa.WaitPacket;
 
-                _config.Configuration.ConfirmOperation = _configManager.Configuration.ConfirmOperation;
-                _config.Configuration.ConnectTimeOut = _configManager.Configuration.Output.ConnectTimeOut;
-                _config.Configuration.TripleAck = _configManager.Configuration.TripleAck;
+                configuration.ConfirmOperation = _configManager.Configuration.ConfirmOperation;
+                configuration.ConnectTimeOut = _configManager.Configuration.Output.ConnectTimeOut;
+                configuration.TripleAck = _configManager.Configuration.TripleAck;
 
                 // Auto-search is off here so the imported port is kept.
                 UpdateFromConfiguration(false);

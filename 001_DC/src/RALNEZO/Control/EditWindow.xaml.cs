@@ -1,11 +1,11 @@
-namespace RALNEZO.Control
+namespace DC.Control
 {
 	using System.Windows;
 	using System.Globalization;
-	using RALNEZO.Shared.Models;
+	using DC.Shared.Models;
 	using System.Windows.Controls;
 	using System.Linq.Expressions;
-	using RALNEZO.Shared.Infrastructure;
+	using DC.Shared.Infrastructure;
 
 	/// <summary>
 	/// Window with user interface of operation settings.

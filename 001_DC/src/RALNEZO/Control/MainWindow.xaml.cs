@@ -1,8 +1,8 @@
-namespace RALNEZO.Control
+namespace DC.Control
 {
 	using System.Windows;
 
-	using RALNEZO.Shared.Infrastructure;
+	using DC.Shared.Infrastructure;
 
 	/// <summary>
 	/// Interaction logic for MainWindow.xaml
@@ -25,7 +25,7 @@ namespace RALNEZO.Control
 			// The Service tab is shown and selected only when the check passes; Test Connection is
 			// visible either way.
 			this.TabServiceGenerator.Visibility = flService ? Visibility.Visible : Visibility.Collapsed;
-			this.TabXMLGenerator.Visibility = flService ? Visibility.Collapsed : Visibility.Collapsed;
+			this.TabXMLGenerator.Visibility = flService ? Visibility.Collapsed : Visibility.Visible;
 			this.TabTestConnectionView.Visibility = flService ? Visibility.Visible : Visibility.Visible;
 			this.TabServiceGenerator.IsSelected = flService;
 			#endregion

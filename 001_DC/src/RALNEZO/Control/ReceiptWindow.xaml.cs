@@ -1,4 +1,4 @@
-namespace RALNEZO.Control
+namespace DC.Control
 {
 	using System;
 	using System.IO;

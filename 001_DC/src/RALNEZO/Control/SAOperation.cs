@@ -1,10 +1,11 @@
-namespace RALNEZO.Control
+namespace DC.Control
 {
 	using System;
 	using System.Text;
 	using System.Xml;
 	using System.Diagnostics;
 	using System.Collections.Generic;
+	using DC.Shared.Enums;
 
 	/// <summary>
 	/// Operation description with its fields and field values.
@@ -24,6 +25,62 @@ namespace RALNEZO.Control
 		/// Absent is written with no letter, Optional as "O", Mandatory as "M" in the FIELDS text.
 		/// </summary>
 		public enum fieldType { Absent, Optional, Mandatory }
+
+		/// <summary>
+		/// Field identifiers: the SA field number of each ISAPacket property, as DualConnector sends it.
+		/// </summary>
+		public enum E_FieldID
+		{
+			ID_AMOUNT = (int)ESAPacket.Amount,
+			ID_ADDITIONAL_AMOUNT = (int)ESAPacket.AdditionalAmount,
+			ID_CURRENCY = (int)ESAPacket.CurrencyCode,
+			ID_DATE_TIME_HOST = (int)ESAPacket.DateTimeHost,
+			ID_CARD_ENTRY_MODE = (int)ESAPacket.CardEntryMode,
+			ID_PIN_CODING_MODE = (int)ESAPacket.PINCodingMode,
+			ID_PAN = (int)ESAPacket.PAN,
+			ID_EXPIRY_DATE = (int)ESAPacket.CardExpiryDate,
+			ID_TRACK_2 = (int)ESAPacket.TRACK2,
+			ID_AUTHORIZATION_CODE = (int)ESAPacket.AuthorizationCode,
+			ID_REFERENCE_NUMBER = (int)ESAPacket.ReferenceNumber,
+			ID_RESPONSE_CODE_HOST = (int)ESAPacket.ResponseCodeHost,
+			ID_WORK_KEY = (int)ESAPacket.WorkKey,
+			ID_TEXT_RESPONSE = (int)ESAPacket.TextResponse,
+			ID_TERMINAL_DATE_TIME = (int)ESAPacket.TerminalDateTime,
+			ID_TRX_ID = (int)ESAPacket.TrxID,
+			ID_OPERATION = (int)ESAPacket.OperationCode,
+			ID_TERMINAL_TRX_ID = (int)ESAPacket.TerminalTrxID,
+			ID_TERMINAL_ID = (int)ESAPacket.TerminalID,
+			ID_MERCHANT_ID = (int)ESAPacket.MerchantID,
+			ID_DEBIT_AMOUNT = (int)ESAPacket.DebitAmount,
+			ID_DEBIT_COUNT = (int)ESAPacket.DebitCount,
+			ID_CREDIT_AMOUNT = (int)ESAPacket.CreditAmount,
+			ID_CREDIT_COUNT = (int)ESAPacket.CreditCount,
+			ID_ORIG_OPERATION = (int)ESAPacket.OrigOperation,
+			ID_MAC = (int)ESAPacket.MAC,
+			ID_STATUS = (int)ESAPacket.Status,
+			ID_VOID_DEBIT_AMOUNT = (int)ESAPacket.VoidDebitAmount,
+			ID_VOID_DEBIT_COUNT = (int)ESAPacket.VoidDebitCount,
+			ID_VOID_CREDIT_AMOUNT = (int)ESAPacket.VoidCreditAmount,
+			ID_VOID_CREDIT_COUNT = (int)ESAPacket.VoidCreditCount,
+			ID_PROCESSING_FLAG = (int)ESAPacket.ProcessingFlag,
+			ID_HOST_TRX_ID = (int)ESAPacket.HostTrxID,
+			ID_RECIPIENT_ADDRESS = (int)ESAPacket.RecipientAddress,
+			ID_CARD_WAIT_TIMEOUT = (int)ESAPacket.CardWaitTimeout,
+			ID_COMMAND_MODE = (int)ESAPacket.CommandMode,
+			ID_COMMAND_MODE2 = (int)ESAPacket.CommandMode2,
+			ID_COMMAND_RESULT = (int)ESAPacket.CommandResult,
+			ID_FILE_DATA = (int)ESAPacket.FileData,
+			ID_CASHIER_REQUEST = (int)ESAPacket.CashierRequest,
+			ID_CASHIER_RESPONSE = (int)ESAPacket.CashierResponse,
+			ID_ACCOUNT_TYPE = (int)ESAPacket.AccountType,
+			ID_COMMODITY_CODE = (int)ESAPacket.CommodityCode,
+			ID_PAYMENT_DETAILS = (int)ESAPacket.PaymentDetails,
+			ID_PROVIDER_CODE = (int)ESAPacket.ProviderCode,
+			ID_ADDITIONAL_DATA = (int)ESAPacket.AdditionalData,
+			ID_RECEIPT_DATA = (int)ESAPacket.ReceiptData,
+			ID_MODEL_NO = (int)ESAPacket.ModelNo,
+			ID_MESSAGE_ED = (int)ESAPacket.MessageED,
+		}
 
 		public long id { get; private set; }
 		public string name { get; set; }
