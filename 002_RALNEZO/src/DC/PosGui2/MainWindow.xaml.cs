@@ -107,7 +107,9 @@ namespace DC.PosGui2
 
         private void DataWindow_Closing(object sender, CancelEventArgs e)
         {
-            // Closing this window ends the whole application, including any other open windows.
+            // Closing this window saves the dialog position and ends the whole application,
+            // including any other open windows.
+            model?.Stop();
             Application.Current.Shutdown();
         }
 

@@ -5,7 +5,7 @@ using System.Text;
 using System.Threading;
 using System.Timers;
 
-namespace RALNEZO.PosGui2
+namespace DC.PosGui2
 {
     class FileTracer : TraceListener
     {

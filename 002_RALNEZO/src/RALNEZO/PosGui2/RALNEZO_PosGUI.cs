@@ -14,13 +14,13 @@ using System.Xml;
 using System.Diagnostics;
 using System.Reflection;
 
-using RALNEZO.PosGui2.Models;
-using RALNEZO.PosGui2.Enums;
-using RALNEZO.PosGui2.ViewModels;
+using DC.PosGui2.Models;
+using DC.PosGui2.Enums;
+using DC.PosGui2.ViewModels;
 using System.Timers;
-using Err = RALNEZO.PosGui2.Enums.Errors.Err;
+using Err = DC.PosGui2.Enums.Errors.Err;
 
-namespace RALNEZO.PosGui2
+namespace DC.PosGui2
 {
     public class FormPrint : Form
     {
@@ -671,10 +671,10 @@ namespace RALNEZO.PosGui2
         // показать диалоговое окно печати документов
         private int ShowPrintBox(string strData)
         {
-            int iRes = 64;
+            int iRes = 1;
             try
             {
-                var dlg = new RoutePrintBox(new FormPrint());
+                var dlg = new RoutePrintBox();
                 dlg.Process(strData);
                 DialogResults rs = dlg.DlgResult;
                 if (rs == DialogResults.Error)

@@ -2,11 +2,11 @@ using System;
 using System.Threading;
 using System.Diagnostics;
 
-using RALNEZO.PosGui2.Enums;
-using RALNEZO.PosGui2.Models;
-using RALNEZO.PosGui2.ViewModels;
+using DC.PosGui2.Enums;
+using DC.PosGui2.Models;
+using DC.PosGui2.ViewModels;
 
-namespace RALNEZO.PosGui2
+namespace DC.PosGui2
 {
 
     class RouteMessageBox : RouteBox, IDisposable

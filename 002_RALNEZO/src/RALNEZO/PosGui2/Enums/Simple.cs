@@ -1,4 +1,4 @@
-namespace RALNEZO.PosGui2.Enums
+namespace DC.PosGui2.Enums
 {
     // Cancel - cancel command
     // Ok - Ok command
@@ -54,5 +54,18 @@ namespace RALNEZO.PosGui2.Enums
         MESSAGE,
         EDIT,
         LIST
+    }
+
+    // Error codes of Core
+    public class Errors
+    {
+        public enum Err
+        {
+            Ok = 0,
+            Init,
+            ConfigFile,
+            InvalidRunningState,
+            PortBussy
+        }
     }
 }

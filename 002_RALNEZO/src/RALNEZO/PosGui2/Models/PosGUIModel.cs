@@ -1,7 +1,7 @@
 using System.Windows.Controls;
-using RALNEZO.PosGui2.Enums;
+using DC.PosGui2.Enums;
 
-namespace RALNEZO.PosGui2.Models
+namespace DC.PosGui2.Models
 {
     /// <summary>
     /// XmlSerializer needs public read-write properties and a public parameterless constructor. The

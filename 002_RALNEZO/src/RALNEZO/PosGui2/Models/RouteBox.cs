@@ -3,10 +3,10 @@ using System.Windows;
 using Action = System.Action;
 using Point = System.Drawing.Point;
 
-using RALNEZO.PosGui2.Enums;
-using RALNEZO.PosGui2.ViewModels;
+using DC.PosGui2.Enums;
+using DC.PosGui2.ViewModels;
 
-namespace RALNEZO.PosGui2.Models
+namespace DC.PosGui2.Models
 {
     /// <summary>
     /// Wraps one dialog's view model and window. Every member tolerates a missing model and then
