@@ -5,7 +5,7 @@ using System.Text;
 using System.Threading;
 using System.Timers;
 
-namespace DorraRa
+namespace DualConnector
 {
     /// <summary>
     /// TraceListener to write differents trace to file. File name is built from the prefix which was set in the constructor and the extension;

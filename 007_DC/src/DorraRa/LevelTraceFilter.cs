@@ -1,6 +1,6 @@
 using System.Diagnostics;
 
-namespace DorraRa
+namespace DualConnector
 {
     /// <summary>
     /// Passes an event when its TraceEventType bit is in flags; e.g. flags 7 passes Critical (1),

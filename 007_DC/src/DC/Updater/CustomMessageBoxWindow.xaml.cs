@@ -6,7 +6,7 @@ namespace DC.Updater
     /// <summary>
     /// Логика взаимодействия для CustomMessageBoxWindow.xaml
     /// </summary>
-    internal partial class CustomMessageBoxWindow : Window
+    public partial class CustomMessageBoxWindow : Window
     {
         /// <summary>
         /// Caption is the window Title itself, so it starts with whatever the XAML sets for the

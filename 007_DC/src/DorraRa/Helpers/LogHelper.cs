@@ -4,7 +4,7 @@ using System.Diagnostics;
 using System.IO;
 using DC.Shared.Enums;
 
-namespace DorraRa.Helpers
+namespace DualConnector.Helpers
 {
     /// <summary>
     /// The tracer and trace source are static and shared by all instances; a null trace in the

@@ -1,6 +1,6 @@
 using System.Diagnostics;
 
-namespace DorraRa.Helpers
+namespace DualConnector.Helpers
 {
     /// <summary>
     /// Adds single-level helpers. All of them use event id 0, and the params overloads pass args on

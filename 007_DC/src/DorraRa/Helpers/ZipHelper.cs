@@ -3,7 +3,7 @@ using System.IO;
 using ICSharpCode.SharpZipLib.Zip;
 using ICSharpCode.SharpZipLib.Zip.Compression.Streams;
 
-namespace DorraRa.Helpers
+namespace DualConnector.Helpers
 {
     internal class ZipHelper
     {

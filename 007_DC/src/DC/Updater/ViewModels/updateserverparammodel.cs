@@ -1,3 +1,4 @@
+using System;
 using DC.Updater.Models;
 
 namespace DC.Updater.ViewModels
@@ -5,21 +6,56 @@ namespace DC.Updater.ViewModels
     class UpdateServerParamModel : ViewModelBase
     {
         /// <summary>
-        /// Values are copied once. The setters do not write back to Configuration, and Address and
-        /// Path both start from InfoUrl.
+        /// Pass-through onto the shared configuration. Address and Path are the server and the
+        /// folder parts of InfoUrl, so editing either one rebuilds it.
         /// </summary>
         public UpdateServerParamModel()
         {
-            Address = MainWindowModel.Configuration.InfoUrl;
-            Path = MainWindowModel.Configuration.InfoUrl;
-            Login = MainWindowModel.Configuration.UserName;
-            Password = MainWindowModel.Configuration.Password;
         }
 
-        public string Address { get; set; }
-        public string Path { get; set; }
-        public string Login { get; set; }
-        public string Password { get; set; }
+        public string Address
+        {
+            get { return Split(out _); }
+            set { MainWindowModel.Configuration.InfoUrl = Join(value, Path); }
+        }
 
+        public string Path
+        {
+            get
+            {
+                Split(out var path);
+                return path;
+            }
+            set { MainWindowModel.Configuration.InfoUrl = Join(Address, value); }
+        }
+
+        public string Login
+        {
+            get { return MainWindowModel.Configuration.UserName; }
+            set { MainWindowModel.Configuration.UserName = value; }
+        }
+
+        public string Password
+        {
+            get { return MainWindowModel.Configuration.Password; }
+            set { MainWindowModel.Configuration.Password = value; }
+        }
+
+        /// <summary>
+        /// "http://host:8000/updates/" gives "http://host:8000" and the path "updates/".
+        /// </summary>
+        private static string Split(out string path)
+        {
+            var url = MainWindowModel.Configuration.InfoUrl ?? string.Empty;
+            var scheme = url.IndexOf("://", StringComparison.Ordinal);
+            var slash = url.IndexOf('/', scheme < 0 ? 0 : scheme + 3);
+            path = slash < 0 ? string.Empty : url.Substring(slash + 1);
+            return slash < 0 ? url : url.Substring(0, slash);
+        }
+
+        private static string Join(string address, string path)
+        {
+            return (address ?? string.Empty).TrimEnd('/') + "/" + (path ?? string.Empty).TrimStart('/');
+        }
     }
 }

@@ -210,9 +210,9 @@ namespace DC.Updater.ViewModels
                                             // The name uses OrgGUID plus the UTC Unix seconds. For
                                             // example, "g" and 1600000000 give "g_1600000000.zip".
                                             foldersForCreate.SetValue(MainWindowModel.Configuration.OrgGUID + "_" + ((int)(DateTime.UtcNow - new DateTime(1970, 1, 1)).TotalSeconds).ToString() + zipExt, foldersForCreate.Length - 1);
-                                            // SFTP paths need '/', so Windows separators are
+                                            // SFTP paths need '/', so '\' separators are
                                             // swapped.
-                                            var res = PathsHelper.Combine(foldersForCreate).Replace(Path.DirectorySeparatorChar, Path.AltDirectorySeparatorChar);
+                                            var res = PathsHelper.Combine(foldersForCreate).Replace('\\', '/');
                                             client.UploadFile(fs, res, callBack);
                                             // This is set only when UploadFile returns without
                                             // throwing, and deletion depends on it.
@@ -220,6 +220,12 @@ namespace DC.Updater.ViewModels
                                             StateLabel2 = "Логи успешно выгружены";
                                             LogHelper.GetTrace.TraceInformation(StateLabel2);
                                         }
+                                    }
+                                    else
+                                    {
+                                        StateLabel2 = "Ошибка выгрузки логов. Не удалось создать папку на сервере";
+                                        LogHelper.GetTrace.TraceError(StateLabel2);
+                                        MessageBoxShow(StateLabel2, "DC Updater");
                                     }
                                     client.Disconnect();
                                 }
@@ -253,21 +259,21 @@ namespace DC.Updater.ViewModels
                             {
                                 StateLabel2 = "Ошибка выгрузки логов. Ошибка в поле Password";
                                 LogHelper.GetTrace.TraceError(StateLabel2);
-                                App.MessageBoxShow(StateLabel2, "DC Updater");
+                                MessageBoxShow(StateLabel2, "DC Updater");
                             }
                         }
                         else
                         {
                             StateLabel2 = "Ошибка выгрузки логов. Ошибка в поле UserName";
                             LogHelper.GetTrace.TraceError(StateLabel2);
-                            App.MessageBoxShow(StateLabel2, "DC Updater");
+                            MessageBoxShow(StateLabel2, "DC Updater");
                         }
                     }
                     else
                     {
                         StateLabel2 = "Ошибка выгрузки логов. Ошибка в поле Address";
                         LogHelper.GetTrace.TraceError(StateLabel2);
-                        App.MessageBoxShow(StateLabel2, "DC Updater");
+                        MessageBoxShow(StateLabel2, "DC Updater");
                     }
                 }
                 catch (InvalidOperationException ex)
@@ -275,7 +281,7 @@ namespace DC.Updater.ViewModels
                     StateLabel2 = "Ошибка выгрузки логов";
                     LogHelper.GetTrace.TraceError(StateLabel2);
                     LogHelper.GetTrace.TraceError(ex.Message);
-                    App.MessageBoxShow(ex.Message, "DC Updater");
+                    MessageBoxShow(ex.Message, "DC Updater");
                 }
                 catch (SocketException ex)
                 {
@@ -286,14 +292,14 @@ namespace DC.Updater.ViewModels
                     // host failed.
                     string message = ex.Message + (ex.SocketErrorCode == SocketError.HostNotFound ? Environment.NewLine + MainWindowModel.Configuration.LogConfig.Address : "");
                     LogHelper.GetTrace.TraceError(message);
-                    App.MessageBoxShow(message, "DC Updater");
+                    MessageBoxShow(message, "DC Updater");
                 }
                 catch (Exception ex)
                 {
                     StateLabel2 = "Ошибка выгрузки логов";
                     LogHelper.GetTrace.TraceError(StateLabel2);
                     LogHelper.GetTrace.TraceError(ex.Message);
-                    App.MessageBoxShow(ex.Message, "DC Updater");
+                    MessageBoxShow(ex.Message, "DC Updater");
                 }
 
                 // This is reached after any inner outcome. If the outer catch fires first, the
@@ -306,7 +312,7 @@ namespace DC.Updater.ViewModels
                 StateLabel2 = "Ошибка выгрузки логов";
                 LogHelper.GetTrace.TraceError(StateLabel2);
                 LogHelper.GetTrace.TraceError(ex.Message);
-                App.MessageBoxShow(ex.Message, "DC Updater");
+                MessageBoxShow(ex.Message, "DC Updater");
             }
         }
 
@@ -350,7 +356,7 @@ namespace DC.Updater.ViewModels
         /// missing level below it. With [root, org, guid, date] and size 4, if root/org exists
         /// (i=2), it creates root/org/guid, then root/org/guid/date. If nothing exists, i reaches 0
         /// and creation starts from root. Any exception returns false, and the caller then skips
-        /// the upload; only the trace records it.
+        /// the upload with a message.
         /// </summary>
         private bool CreateSFTPDirectories(SftpClient client, string[] dirs, int size)
         {
@@ -363,7 +369,7 @@ namespace DC.Updater.ViewModels
                 {
                     string[] part = new string[i];
                     Array.Copy(dirs, part, part.Length);
-                    cdir = PathsHelper.Combine(part).Replace(Path.DirectorySeparatorChar, Path.AltDirectorySeparatorChar);
+                    cdir = PathsHelper.Combine(part).Replace('\\', '/');
                     if (client.Exists(cdir))
                     {
                         LogHelper.GetTrace.TraceVerbose("SFTP: {0} Exists", cdir);
@@ -379,7 +385,7 @@ namespace DC.Updater.ViewModels
                     {
                         string[] part = new string[i];
                         Array.Copy(dirs, part, part.Length);
-                        cdir = PathsHelper.Combine(part).Replace(Path.DirectorySeparatorChar, Path.AltDirectorySeparatorChar);
+                        cdir = PathsHelper.Combine(part).Replace('\\', '/');
                         LogHelper.GetTrace.TraceVerbose("SFTP: Try Create {0}", cdir);
                         client.CreateDirectory(cdir);
                     }
