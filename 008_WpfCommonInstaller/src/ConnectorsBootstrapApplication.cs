@@ -13,6 +13,9 @@ using WpfCommonInstaller.ViewModels;
 using WpfCommonInstaller.Views;
 using Environment = System.Environment;
 
+// The engine's BootstrapperApplicationFactory creates the class this names (BootstrapperCore.config).
+[assembly: BootstrapperApplication(typeof(WpfCommonInstaller.ConnectorsBootstrapApplication))]
+
 namespace WpfCommonInstaller
 {
     /// <summary>
@@ -32,7 +35,6 @@ namespace WpfCommonInstaller
             "http://schemas.microsoft.com/wix/2010/BootstrapperApplicationData";
 
 
-        private MainView _view;
         private InstallationState _installState;
         private DetectionState _detectState;
         private Version _version;
@@ -63,13 +65,12 @@ namespace WpfCommonInstaller
 
             Engine.Log(LogLevel.Verbose, $"Display = {Command.Display}");
 
-            // In Passive and Full display nothing here calls Detect. ShowDialog blocks until the
-            // window closes, and ActionResult at that moment becomes the exit code.
+            // In Passive and Full display MainView runs Detect and picks the first page. ShowDialog
+            // blocks until the window closes, and ActionResult at that moment becomes the exit code.
             if (Command.Display == Display.Passive || Command.Display == Display.Full)
             {
                 Engine.Log(LogLevel.Verbose, "Creating a UI.");
-                _view = new MainView(this);
-                _view.ShowDialog();
+                ShowMainView();
                 Engine.Quit((int)ActionResult);
             }
             else
@@ -77,6 +78,11 @@ namespace WpfCommonInstaller
                 // For unattended installation UI has not to be shown
                 Engine.Detect(IntPtr.Zero);
             }
+        }
+
+        private void ShowMainView()
+        {
+            new MainView(this).ShowDialog();
         }
 
         private void ConnectorsBootstrapApplication_DetectBegin(object sender, DetectBeginEventArgs e)
@@ -357,10 +363,11 @@ namespace WpfCommonInstaller
             {
                 return;
             }
-            else if (Command.Action == LaunchAction.Uninstall)
+            // Unattended: every plan made below is applied, and the engine then quits.
+            PlanComplete += ConnectorsBootstrapApplication_PlanComplete;
+            if (Command.Action == LaunchAction.Uninstall)
             {
                 Engine.Log(LogLevel.Verbose, "Запуск автоматического плана для Uninstall");
-                PlanComplete += ConnectorsBootstrapApplication_PlanComplete;
                 Engine.Plan(LaunchAction.Uninstall);
             }
             else if (Hresult.Succeeded(e.Status))
@@ -379,10 +386,11 @@ namespace WpfCommonInstaller
             }
             else
             {
-                // For actions other than uninstall, a failed detection ends here and nothing is
-                // planned.
+                // For actions other than uninstall, a failed detection plans nothing and quits with
+                // the detection status.
                 Engine.Log(LogLevel.Verbose, "InstallationState.Failed");
                 InstallState = InstallationState.Failed;
+                Engine.Quit(e.Status);
             }
         }
 
@@ -447,7 +455,8 @@ namespace WpfCommonInstaller
         }
 
         /// <summary>
-        /// Only InstallFolder= is read, case-insensitively, and a later match wins. Path.Combine
+        /// Only InstallFolder= is read, case-insensitively, and a later match wins; it goes to the
+        /// engine's InstallDir too. Path.Combine
         /// keeps an absolute value: "InstallFolder=D:\App" gives D:\App, while "InstallFolder=sub"
         /// gives the current directory plus \sub.
         /// </summary>
@@ -464,6 +473,7 @@ namespace WpfCommonInstaller
                     // Splits only at the first '=', so "InstallFolder=a=b" yields "a=b".
                     var parts = arg.Split(new[] { '=' }, 2);
                     ParamsModel.InstallDirectory = Path.Combine(Environment.CurrentDirectory, parts[1]);
+                    Engine.StringVariables[Constants.EngineInstallFolderVariable] = ParamsModel.InstallDirectory;
                 }
             }
         }

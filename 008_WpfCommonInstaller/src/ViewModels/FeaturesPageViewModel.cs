@@ -292,13 +292,15 @@ namespace WpfCommonInstaller.ViewModels
         }
 
         /// <summary>
-        /// The package's request state comes from the view model. If the id is not found, package
-        /// is null and the log line throws.
+        /// The package's request state comes from the view model. A package left out of Packages
+        /// (Netfx35Full) keeps the engine's own plan.
         /// </summary>
         private void SetPackagePlannedState(object sender, PlanPackageBeginEventArgs e)
         {
             var pkgId = e.PackageId;
             var package = Shell.Bootstrapper.ParamsModel.Packages.FirstOrDefault(p => p.Id == pkgId);
+            if (package == null)
+                return;
 
             Shell.Bootstrapper.Engine.Log(LogLevel.Verbose, String.Format("Package {0} planned {1}", package.Name, package.RequestState));
             e.State = package.RequestState;

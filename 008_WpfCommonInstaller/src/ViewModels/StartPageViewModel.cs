@@ -95,6 +95,9 @@ namespace WpfCommonInstaller.ViewModels
         {
             string pkgId = e.PackageId;
             var package = Shell.Bootstrapper.ParamsModel.Packages.FirstOrDefault(p => p.Id == pkgId);
+            // A package left out of Packages (Netfx35Full) keeps the engine's own plan.
+            if (package == null)
+                return;
             Shell.Bootstrapper.Engine.Log(LogLevel.Verbose, string.Format("Package {0} planned {1}", package.Name, package.RequestState));
             // The planned package state is the view model's RequestState.
             e.State = package.RequestState;
