@@ -128,13 +128,25 @@ namespace DC.Tests
                 Send("<request><type>7</type><timeout>1</timeout></request>"));
         }
 
+        [Fact]
+        public void PrintShowsThePreviewAndAnswersOk()
+        {
+            Assert.Equal("<response><type>4</type><data>1</data></response>",
+                Send("<request><type>4</type><data>ЧЕК №1 ОПЛАТА 100.00</data><timeout>5</timeout></request>"));
+            FormPrint preview = null;
+            for (var i = 0; i < 100 && preview == null; i++, Thread.Sleep(50))
+                preview = Application.OpenForms.OfType<FormPrint>().FirstOrDefault(f => f.Visible);
+            Assert.NotNull(preview);
+            Assert.Equal("ЧЕК №1 ОПЛАТА 100.00", (string)preview.Invoke((Func<string>)(() => preview.TextPrint)));
+            preview.Invoke((MethodInvoker)preview.Close);
+        }
+
         [Theory]
         [InlineData("<request><type>1</type></request>", "<response><type>1</type><data>1</data></response>")]
         [InlineData("<request><data>1^1^a^b</data></request>", "<response><data>1</data></response>")]
         [InlineData("<request><type>x</type><data>1^1^a^b</data></request>", "<response><type>x</type><data>1</data></response>")]
         [InlineData("<request><type>9</type><data>1^1^a^b</data></request>", "<response><type>9</type><data>0</data></response>")]
         [InlineData("<request><type>1</type><data>z^1^a^b</data></request>", "<response><type>1</type><data>0</data></response>")]
-        [InlineData("<request><type>4</type><data>text</data></request>", "<response><type>4</type><data>64</data></response>")]
         [InlineData("<request><type>1", "")]
         public void BadRequestsGetTheirErrorReply(string request, string reply)
         {

@@ -1,4 +1,4 @@
-using System;
+﻿using System;
 using System.Diagnostics;
 using System.Drawing;
 using System.IO;
@@ -650,7 +650,11 @@ namespace RALNEZO.PosGui
 
         private int ShowPrintBox(string strData)
         {
-            return (int)DialogMessageBox.DlgRetVal.Error;
+            var dlg = new RoutePrintBox(_parentForm);
+            dlg.Process(strData);
+            return dlg.DlgResult == DialogMessageBox.Results.Error
+                ? (int)DialogMessageBox.DlgRetVal.Error
+                : (int)DialogMessageBox.DlgRetVal.Ok;
         }
     }
 
