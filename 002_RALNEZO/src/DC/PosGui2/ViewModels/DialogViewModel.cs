@@ -70,7 +70,7 @@ namespace DC.PosGui2.ViewModels
         public ImageSource Icon { get { return _icon; } private set { Set(ref _icon, value, "Icon"); } }
 
         /// <summary>
-        /// Typed against the mask; the buttons are enabled once the mask is complete.
+        /// Typed against the mask, if there is one; the buttons are enabled once the mask is complete.
         /// </summary>
         public string EditText
         {
@@ -78,13 +78,10 @@ namespace DC.PosGui2.ViewModels
             set
             {
                 Set(ref _editText, value, "EditText");
-                if (_mask != null)
-                {
-                    _mask.Clear();
-                    var complete = _mask.Set(value ?? string.Empty) && _mask.MaskCompleted;
-                    foreach (var button in Buttons)
-                        button.Enabled = complete;
-                }
+                _mask?.Clear();
+                var complete = _mask == null || _mask.Set(value ?? string.Empty) && _mask.MaskCompleted;
+                foreach (var button in Buttons)
+                    button.Enabled = complete;
             }
         }
 
@@ -226,7 +223,7 @@ namespace DC.PosGui2.ViewModels
             {
                 try
                 {
-                    _mask = new MaskedTextProvider(mask);
+                    _mask = string.IsNullOrEmpty(mask) ? null : new MaskedTextProvider(mask);
                 }
                 catch (ArgumentException)
                 {
@@ -287,7 +284,7 @@ namespace DC.PosGui2.ViewModels
             if (_mode == WindowsMode.LIST)
                 UserEnter = ((int)Math.Pow(2, List.SelectedItemId)).ToString(CultureInfo.InvariantCulture);
             else if (_mode == WindowsMode.EDIT)
-                UserEnter = _mask.ToString();
+                UserEnter = _mask != null ? _mask.ToString() : EditText;
             _result = result;
             Visible = false;
             OnFinish?.Invoke(result);

@@ -21,6 +21,7 @@ namespace DC.PosGui2.ViewModels
         private readonly NotifyIcon _notifyIcon;
         // Core's threads change the icon; the change is sent to the thread that made the model.
         private readonly SynchronizationContext _ui = SynchronizationContext.Current;
+        private readonly Thread _uiThread = Thread.CurrentThread;
         private Core _core;
         private IconsType _currentIcon = IconsType.NoSetting;
         private string _listenAddress;
@@ -102,7 +103,7 @@ namespace DC.PosGui2.ViewModels
 
         public void ModifyIcon(IconsType iconType)
         {
-            if (_ui != null && SynchronizationContext.Current != _ui)
+            if (_ui != null && Thread.CurrentThread != _uiThread)
             {
                 _ui.Send(_ => ModifyIcon(iconType), null);
                 return;
@@ -133,7 +134,6 @@ namespace DC.PosGui2.ViewModels
                     break;
             }
             _currentIcon = iconType;
-            OnPropertyChanged("CurrentIcon");
         }
 
         private static void StartControl()
