@@ -13,6 +13,7 @@ using WpfCommonInstaller.Infrastructure;
 using WpfCommonInstaller.Infrastructure.IKR.Connectors;
 using WpfCommonInstaller.Interfaces;
 using WpfCommonInstaller.ViewModels;
+using WpfCommonInstaller.Views;
 using Xunit;
 
 namespace DC.Tests
@@ -184,30 +185,16 @@ namespace DC.Tests
         private EngineStandIn _engine;
         private ShellStandIn _shell;
 
-        /// <summary>The interactive start: Run's handlers and initialisation, then MainView's detection.</summary>
+        /// <summary>The interactive start: Run as the engine calls it, then MainView's detection.</summary>
         private T Start<T>(bool installed, LaunchAction action = LaunchAction.Install) where T : PageViewModel
         {
             _engine = new EngineStandIn(_ba, action, Display.Full) { Installed = installed };
-            // Run up to the window: Initialize and its detection handlers (the window itself is WPF).
-            _ba.Initialize();
-            HookDetection();
+            // Run initialises and subscribes its handlers, then stops at MainView, a WPF window that Mono cannot load.
+            var run = typeof(ConnectorsBootstrapApplication).GetMethod("Run", BindingFlags.Instance | BindingFlags.NonPublic);
+            Assert.Throws<TargetInvocationException>(() => run.Invoke(_ba, null));
             _shell = new ShellStandIn(_ba);
             _ba.Engine.Detect();
             return Assert.IsType<T>(_shell.Page);
-        }
-
-        private void HookDetection()
-        {
-            void Hook<TArgs>(string evt, string handler) where TArgs : EventArgs
-            {
-                var method = typeof(ConnectorsBootstrapApplication).GetMethod(handler, BindingFlags.Instance | BindingFlags.NonPublic, null, new[] { typeof(object), typeof(TArgs) }, null);
-                var info = typeof(BootstrapperApplication).GetEvent(evt);
-                info.AddEventHandler(_ba, Delegate.CreateDelegate(info.EventHandlerType, _ba, method));
-            }
-            Hook<DetectBeginEventArgs>("DetectBegin", "ConnectorsBootstrapApplication_DetectBegin");
-            Hook<DetectPackageCompleteEventArgs>("DetectPackageComplete", "SetPackageDetectedState");
-            Hook<DetectMsiFeatureEventArgs>("DetectMsiFeature", "SetFeatureDetectedState");
-            Hook<DetectCompleteEventArgs>("DetectComplete", "OnDetectComplete");
         }
 
         private EndPageViewModel Finish()
@@ -260,10 +247,14 @@ namespace DC.Tests
         {
             Start<StartPageViewModel>(false).ShowIkrCommand.Execute(null);
             var ikr = Assert.IsType<IkrPageViewModel>(_shell.Page);
+            // As IkrPage does: the form's Initialized once, then its answers on every change.
+            var form = new IkrFormControl();
+            ikr.IkrInitialised = form.Initialized;
+            form.InformationChanged += (s, e) => (ikr.ConnectorId, ikr.ConnectorAdditionId) = (form.ConnectorsId, form.ConnectorsAdditionId);
             Assert.False(ikr.CanInstall);
-            ikr.IkrInitialised = true;
-            ikr.ConnectorId = ConnectorsId.SmartConnector;
-            ikr.ConnectorAdditionId = ConnectorsAdditionId.SmartConnectorPlus;
+            form.Controls[0].Controls.OfType<System.Windows.Forms.ComboBox>().Single().SelectedIndex = (int)ConnectorsId.SmartConnector;
+            form.Controls[0].Controls.OfType<System.Windows.Forms.CheckBox>().Single().Checked = true;
+            Assert.True(ikr.CanInstall);
             ikr.InstallCommand.Execute(null);
             var features = Assert.IsType<FeaturesPageViewModel>(_shell.Page);
             Assert.False(features.CanChangeConnector);
@@ -290,7 +281,9 @@ namespace DC.Tests
             var features = Assert.IsType<FeaturesPageViewModel>(_shell.Page);
             features.Connectors.Single(p => p.Id == "DualConnector").Features.Single(f => f.Id == "DCControl").IsChecked = false;
             features.InstallCommand.Execute(null);
-            Assert.Equal((LaunchAction.Modify, FeatureState.Absent), (_engine.PlannedAction, _engine.PlannedFeatures["DCControl"]));
+            // What detection found installed stays: the package and its other features.
+            Assert.Equal((LaunchAction.Modify, RequestState.Present, FeatureState.Absent, FeatureState.Local),
+                (_engine.PlannedAction, _engine.PlannedPackages["DualConnector"], _engine.PlannedFeatures["DCControl"], _engine.PlannedFeatures["EmailPlugIn"]));
             Assert.Equal("Настройка выполнена успешно", Finish().FinalText);
         }
 
@@ -310,16 +303,18 @@ namespace DC.Tests
             Assert.Equal(("Установка не выполнена", ActionResult.Failure), (Finish().FinalTitle, _ba.ActionResult));
         }
 
-        [Fact]
-        public void SilentInstallAppliesAndQuits()
+        [Theory]
+        [InlineData(false, 0)]
+        [InlineData(true, unchecked((int)0x80004005))]
+        public void SilentInstallAppliesAndQuitsWithItsStatus(bool fail, int exitCode)
         {
-            _engine = new EngineStandIn(_ba, LaunchAction.Install, Display.None);
+            _engine = new EngineStandIn(_ba, LaunchAction.Install, Display.None) { FailApply = fail };
             ((IBootstrapperApplication)_ba).OnStartup();
             for (var i = 0; i < 100 && !_engine.Log.Contains("Apply Begin"); i++)
                 Thread.Sleep(50);
             _engine.RunApply();
             Assert.True(_engine.Quitted.Wait(10000));
-            Assert.Equal((0, RequestState.Present), (_engine.ExitCode.Value, _engine.PlannedPackages["DualConnector"]));
+            Assert.Equal((exitCode, RequestState.Present), (_engine.ExitCode.Value, _engine.PlannedPackages["DualConnector"]));
         }
     }
 

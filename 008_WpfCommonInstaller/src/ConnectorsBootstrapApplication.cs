@@ -407,8 +407,7 @@ namespace WpfCommonInstaller
         {
             Engine.Log(LogLevel.Verbose, "Apply Complete");
             ApplyComplete -= ConnectorsBootstrapApplication_ApplyComplete;
-            // Quits with code 0 whatever e.Status reports.
-            Engine.Quit(0);
+            Engine.Quit(e.Status);
         }
 
         /// <summary>

@@ -18,12 +18,10 @@ namespace WpfCommonInstaller.ViewModels
             var xml = new XmlHelper();
             Id = xml.GetAttributeValue(element, "Package");
             Name = xml.GetAttributeValue(element, "DisplayName");
-            Description = xml.GetAttributeValue(element, "Description");
         }
 
         public string Id { get; }
         public string Name { get; }
-        public string Description { get; }
         public List<FeatureViewModel> Features { get; } = new List<FeatureViewModel>();
 
         /// <summary>
@@ -61,7 +59,6 @@ namespace WpfCommonInstaller.ViewModels
             Id = xml.GetAttributeValue(element, "Feature");
             PackageId = xml.GetAttributeValue(element, "Package");
             Name = xml.GetAttributeValue(element, "Title");
-            Description = xml.GetAttributeValue(element, "Description");
             int.TryParse(xml.GetAttributeValue(element, "Level"), out var level);
             Level = level;
             // Display="0" is a feature hidden from the user.
@@ -71,7 +68,6 @@ namespace WpfCommonInstaller.ViewModels
         public string Id { get; }
         public string PackageId { get; }
         public string Name { get; }
-        public string Description { get; }
         public int Level { get; }
         public bool IsVisible { get; }
 

@@ -1,13 +1,12 @@
 using System;
 using System.Windows.Forms;
 using WpfCommonInstaller.Infrastructure.IKR.Connectors;
-using WpfCommonInstaller.Interfaces;
 
 namespace WpfCommonInstaller.Views
 {
     /// <summary>
     /// The integration check's form (WinForms, hosted by IkrPage): which connector the cash register
-    /// works with and how it is connected. The answers are kept with RegistryEditor for the next run.
+    /// works with and how it is connected.
     /// </summary>
     public class IkrFormControl : UserControl
     {
@@ -17,7 +16,6 @@ namespace WpfCommonInstaller.Views
         private readonly TextBox _scheme = new TextBox { Width = 250 };
         private readonly TextBox _type = new TextBox { Width = 250 };
         private readonly TextBox _info = new TextBox { Width = 250 };
-        private readonly RegistryEditor _registry;
 
         public event EventHandler InformationChanged = (s, e) => { };
 
@@ -34,24 +32,8 @@ namespace WpfCommonInstaller.Views
             AddRow(layout, "Дополнительно", _info);
             Controls.Add(layout);
 
-            try
-            {
-                _registry = new RegistryEditor("Ikr");
-                int.TryParse(_registry.GetValue("ConnectorsId"), out var id);
-                _connector.SelectedIndex = id >= 0 && id < _connector.Items.Count ? id : 0;
-                _plus.Checked = _registry.GetValue("ConnectorsAdditionId") == ConnectorsAdditionId.SmartConnectorPlus.ToString();
-                _version.Text = _registry.GetValue("Version");
-                _scheme.Text = _registry.GetValue("Scheme");
-                _type.Text = _registry.GetValue("Type");
-                _info.Text = _registry.GetValue("AdditionalInfo");
-                Initialized = true;
-            }
-            catch (Exception)
-            {
-                // Without access to the registry the check cannot keep its answers, and the page
-                // does not go on.
-                _connector.SelectedIndex = 0;
-            }
+            _connector.SelectedIndex = 0;
+            Initialized = true;
 
             _connector.SelectedIndexChanged += OnChanged;
             _plus.CheckedChanged += OnChanged;
@@ -81,15 +63,6 @@ namespace WpfCommonInstaller.Views
 
         private void OnChanged(object sender, EventArgs e)
         {
-            if (_registry != null)
-            {
-                _registry.SetValue("ConnectorsId", ((int)ConnectorsId).ToString());
-                _registry.SetValue("ConnectorsAdditionId", ConnectorsAdditionId.ToString());
-                _registry.SetValue("Version", CurrentConnectorVersion);
-                _registry.SetValue("Scheme", CurrentConnectionsScheme);
-                _registry.SetValue("Type", CurrentConnectionsType);
-                _registry.SetValue("AdditionalInfo", CurrentAdditionalInfo);
-            }
             InformationChanged(this, EventArgs.Empty);
         }
     }
