@@ -52,6 +52,7 @@ namespace DC.Tests
     {
         private readonly UpdaterFixture _env;
         private readonly List<string> _messages = new List<string>();
+        private readonly MainWindowModel _model;
         private const string Remote = "/home/dcupload/upload";
 
         public DCUpdaterTests(UpdaterFixture env)
@@ -68,7 +69,7 @@ namespace DC.Tests
             // as App_Startup does
             var log = new UpdaterLog(new UpdaterTrace("App"));
             log.Initialise(Path.Combine(env.Install, "updater"));
-            new MainWindowModel(ref log);
+            _model = new MainWindowModel(ref log);
         }
 
         public void Dispose()
@@ -105,10 +106,13 @@ namespace DC.Tests
             Assert.False(Directory.Exists(Remote));
         }
 
+        /// <summary>Offers a package that leaves the file package + ".ran" in the install folder when it runs.</summary>
         private void Offer(string file, string version, string package)
         {
-            // the package: a quiet managed tool of Mono's, which it starts by itself
-            File.Copy(Path.Combine(Path.GetDirectoryName(typeof(object).Assembly.Location), "mono-shlib-cop.exe"), Path.Combine(_env.Web, package), true);
+            var source = $"class P {{ static void Main() {{ System.IO.File.WriteAllText(@\"{Path.Combine(_env.Install, package)}.ran\", \"\"); }} }}";
+            var built = new Microsoft.CSharp.CSharpCodeProvider().CompileAssemblyFromSource(
+                new System.CodeDom.Compiler.CompilerParameters { GenerateExecutable = true, OutputAssembly = Path.Combine(_env.Web, package) }, source);
+            Assert.Empty(built.Errors);
             File.WriteAllText(Path.Combine(_env.Web, file), $"<ROOT><VERSION>{version}</VERSION><FILE>{package}</FILE><SIZE>100</SIZE></ROOT>");
         }
 
@@ -122,6 +126,9 @@ namespace DC.Tests
             new UpdaterViewModel().GetUpdate(file, rollback);
             Assert.Equal("Запущена установка " + package, _messages.First());
             Assert.Equal(File.ReadAllBytes(Path.Combine(_env.Web, package)), File.ReadAllBytes(Path.Combine(Path.GetTempPath(), package)));
+            for (var i = 0; i < 100 && !File.Exists(Path.Combine(_env.Install, package + ".ran")); i++)
+                Thread.Sleep(100);
+            Assert.True(File.Exists(Path.Combine(_env.Install, package + ".ran")));
         }
 
         [Theory]
@@ -145,13 +152,24 @@ namespace DC.Tests
         }
 
         [Fact]
-        public void UpdateServerSettingsWriteBackTheUrl()
+        public void SettingsAreSavedAndLoadedAgain()
         {
-            var model = new UpdateServerParamModel();
-            Assert.Equal(("http://127.0.0.1:" + _env.HttpPort, ""), (model.Address, model.Path));
-            model.Path = "updates/";
-            model.Address = "http://example.test:81";
-            Assert.Equal("http://example.test:81/updates/", MainWindowModel.Configuration.InfoUrl);
+            // as the settings views bind them, then MainWindow's Сохранить
+            var update = new UpdateServerParamModel();
+            Assert.Equal(("http://127.0.0.1:" + _env.HttpPort, ""), (update.Address, update.Path));
+            update.Path = "updates/";
+            update.Address = "http://example.test:81";
+            new LogServerParamModel { Address = "sftp.test", Path = "logs", Port = 2222, UserName = "u", Password = "p" };
+            new UploadLogsViewModel { UploadPeriodicityProperty = 2, DeleteLogAfterUpload = true };
+            new LogParamViewModel { Level = 2, ClearTime = 7 };
+            _model.SaveConfig();
+
+            var log = new UpdaterLog(new UpdaterTrace("App"));
+            log.Initialise(Path.Combine(_env.Install, "updater"));
+            new MainWindowModel(ref log);
+            var config = MainWindowModel.Configuration;
+            Assert.Equal(("http://example.test:81/updates/", 2, true, 2, 7), (config.InfoUrl, config.UploadPeriodicityProperty, config.LogConfig.DeleteLogAfterUpload, (int)config.LogConfig.LogType, config.LogConfig.ClearTime));
+            Assert.Equal(("sftp.test", "logs", 2222, "u", "p"), (config.LogConfig.Address, config.LogConfig.ServerPath, config.LogConfig.Port, config.LogConfig.UserName, config.LogConfig.Password));
         }
 
         [Fact]

@@ -4,7 +4,6 @@ using System.IO;
 using System.Net;
 using System.Reflection;
 using System.Xml.Serialization;
-using DC.Shared.Infrastructure;
 using DC.Updater.Models;
 using DualConnector.Helpers;
 
@@ -12,7 +11,7 @@ namespace DC.Updater.ViewModels
 {
     /// <summary>
     /// Update and rollback: reads version.xml or oldVersion.xml from the update server, compares it
-    /// with the installed version, downloads the package, starts it and restarts the DC service.
+    /// with the installed version, downloads the package and starts it.
     /// </summary>
     public class UpdaterViewModel : ViewModelBase
     {
@@ -101,7 +100,6 @@ namespace DC.Updater.ViewModels
         {
             Process.Start(package);
             Report("Запущена установка " + Path.GetFileName(package));
-            ServiceManager.GetServiceManager().Reboot();
         }
 
         private void Report(string text)
