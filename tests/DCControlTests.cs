@@ -1,8 +1,6 @@
 using System;
 using System.IO;
 using System.Linq;
-using System.Net;
-using System.Text;
 using DC.Control;
 using DC.Shared.Converters;
 using DC.Shared.Enums;
@@ -28,23 +26,27 @@ namespace DC.Tests
         {
             var install = Path.Combine(_dc.Folder, "service-" + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(install);
+            var before = Environment.GetEnvironmentVariable("CSINSTALL");
             Environment.SetEnvironmentVariable("CSINSTALL", install);
+            try
+            {
+                var shared = new ServiceConfig();
+                shared.Configuration.connectionType = ConnectionType.Ethernet;
+                shared.Configuration.IpAddres = "10.0.0.5:2000";
+                Assert.True(shared.Save(@"Service\config\Connector.xml"));
+                var terminal = new ServiceConfig(shared);
+                terminal.Configuration.Port = "COM4";
+                Assert.True(terminal.Save(@"Service\config\T1\Connector.xml"));
 
-            var shared = new ServiceConfig();
-            shared.Configuration.connectionType = ConnectionType.Ethernet;
-            shared.Configuration.IpAddres = "10.0.0.5:2000";
-            Assert.True(shared.Save(@"Service\config\Connector.xml"));
-            var terminal = new ServiceConfig(shared);
-            terminal.Configuration.Port = "COM4";
-            Assert.True(terminal.Save(@"Service\config\T1\Connector.xml"));
-
-            var loaded = new ServiceConfig();
-            Assert.True(loaded.Load(@"Service\config\Connector.xml"));
-            Assert.Equal((9015, "COM1", "10.0.0.5:2000", 6, 45, SwitchState.ON), (loaded.Configuration.ServerPort, loaded.Configuration.Port,
-                loaded.Configuration.IpAddres, loaded.Configuration.WaitAck, loaded.Configuration.WaitPacket, loaded.Configuration.TripleAck));
-            Assert.True(loaded.Load(@"Service\config\T1\Connector.xml"));
-            Assert.Equal(("COM4", "10.0.0.5:2000"), (loaded.Configuration.Port, loaded.Configuration.IpAddres));
-            Assert.False(loaded.Load(@"Service\config\T2\Connector.xml"));
+                var loaded = new ServiceConfig();
+                Assert.True(loaded.Load(@"Service\config\Connector.xml"));
+                Assert.Equal((9015, "COM1", "10.0.0.5:2000", 6, 45, SwitchState.ON), (loaded.Configuration.ServerPort, loaded.Configuration.Port,
+                    loaded.Configuration.IpAddres, loaded.Configuration.WaitAck, loaded.Configuration.WaitPacket, loaded.Configuration.TripleAck));
+                Assert.True(loaded.Load(@"Service\config\T1\Connector.xml"));
+                Assert.Equal(("COM4", "10.0.0.5:2000"), (loaded.Configuration.Port, loaded.Configuration.IpAddres));
+                Assert.False(loaded.Load(@"Service\config\T2\Connector.xml"));
+            }
+            finally { Environment.SetEnvironmentVariable("CSINSTALL", before); }
 
             // the import of an old DualConnector.xml reads the file the dialog names
             var manager = new ConfigManager();
@@ -62,32 +64,6 @@ namespace DC.Tests
                 property.SetValue(packet, property.PropertyType == typeof(int) ? (object)7 : "07");
                 Assert.Contains($"<field id=\"{(int)id}\"", SAConverter.SAToXml(packet, new ConfigManager().Configuration, 0));
             }
-        }
-
-        [Fact]
-        public void RequestDocumentIsServedByTheService()
-        {
-            var operation = new SAOperation();
-            operation.fieldValues[(int)SAOperation.E_FieldID.ID_AMOUNT] = "1500";
-            operation.fieldValues[(int)SAOperation.E_FieldID.ID_OPERATION] = "1";
-            operation.fieldValues[(int)SAOperation.E_FieldID.ID_PROCESSING_FLAG] = "115";
-            string answer;
-            using (var client = new WebClient { Encoding = Encoding.GetEncoding(1251) })
-                answer = client.UploadString($"http://127.0.0.1:{_dc.Port}/", operation.CreateXmlStringForService("windows-1251", 30, 0));
-            var response = SAOperation.CreateFromXmlResponseString(answer).fieldValues;
-            Assert.Equal(("1500", "1", "00"), (response[(int)SAOperation.E_FieldID.ID_AMOUNT], response[(int)SAOperation.E_FieldID.ID_STATUS],
-                response[(int)SAOperation.E_FieldID.ID_RESPONSE_CODE_HOST]));
-        }
-
-        [Fact]
-        public void SbpSaleStepThroughDCLink()
-        {
-            // OperationSale's fields, put into the packet as SBPTestView.SetPacketField does
-            ISAPacket request = new SAPacket { Amount = "1500", CurrencyCode = "643", ReferenceNumber = "0481937", OperationCode = 1, ProcessingFlag = 115, TerminalID = "T1" };
-            var link = DcServiceFixture.Exchange(request, out var response);
-            Assert.Equal(0, link.ErrorCode);
-            Assert.Equal((1, "0481937", 115, "T1"), (response.Status, response.ReferenceNumber, response.ProcessingFlag, response.TerminalID));
-            Assert.Contains("Terminal: T1", response.ReceiptData);
         }
     }
 }

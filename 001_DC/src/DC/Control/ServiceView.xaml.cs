@@ -393,7 +393,7 @@ namespace DC.Control
 
         private void OnDefaultButtonClick(object sender, RoutedEventArgs e)
         {
-            _config.ResetToDefault();
+            _configs.ElementAt(ComboboxGetSelectedIndex(TerminalIDComboBox)).ResetToDefault();
             UpdateFromConfiguration(true);
         }
 
