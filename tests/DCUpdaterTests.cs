@@ -66,10 +66,15 @@ namespace DC.Tests
             ViewModelBase.ShowMessage = (text, caption) => _messages.Add(text);
             ViewModelBase.AskYesNo = text => { _messages.Add(text); return false; };
             ViewModelBase.SilentMode = () => true;
-            // as App_Startup does
+            _model = Load();
+        }
+
+        /// <summary>Loads the configuration as App_Startup does.</summary>
+        private MainWindowModel Load()
+        {
             var log = new UpdaterLog(new UpdaterTrace("App"));
-            log.Initialise(Path.Combine(env.Install, "updater"));
-            _model = new MainWindowModel(ref log);
+            log.Initialise(Path.Combine(_env.Install, "updater"));
+            return new MainWindowModel(ref log);
         }
 
         public void Dispose()
@@ -164,9 +169,7 @@ namespace DC.Tests
             new LogParamViewModel { Level = 2, ClearTime = 7 };
             _model.SaveConfig();
 
-            var log = new UpdaterLog(new UpdaterTrace("App"));
-            log.Initialise(Path.Combine(_env.Install, "updater"));
-            new MainWindowModel(ref log);
+            Load();
             var config = MainWindowModel.Configuration;
             Assert.Equal(("http://example.test:81/updates/", 2, true, 2, 7), (config.InfoUrl, config.UploadPeriodicityProperty, config.LogConfig.DeleteLogAfterUpload, (int)config.LogConfig.LogType, config.LogConfig.ClearTime));
             Assert.Equal(("sftp.test", "logs", 2222, "u", "p"), (config.LogConfig.Address, config.LogConfig.ServerPath, config.LogConfig.Port, config.LogConfig.UserName, config.LogConfig.Password));
@@ -177,21 +180,19 @@ namespace DC.Tests
         {
             var old = Path.Combine(_env.Install, "updater", "DCUpdater20000101.log");
             File.WriteAllText(old, "old");
-            var log = new UpdaterLog(new UpdaterTrace("App"));
-            log.Initialise(Path.Combine(_env.Install, "updater"));
-            var model = new MainWindowModel(ref log);
+            var model = Load();
             Assert.False(File.Exists(old));
             model.OrgName = "Other shop";
             model.SaveRegistry();
             try
             {
-                new MainWindowModel(ref log);
+                Load();
                 Assert.Equal("Other shop", MainWindowModel.Configuration.OrgName);
             }
             finally { Microsoft.Win32.Registry.CurrentUser.DeleteSubKeyTree(@"SOFTWARE\DC\Updater"); }
 
             Environment.SetEnvironmentVariable("CSINSTALL", Path.GetTempPath());
-            new MainWindowModel(ref log);
+            Load();
             Assert.Null(MainWindowModel.Configuration);
         }
     }
