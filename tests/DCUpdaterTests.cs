@@ -111,6 +111,16 @@ namespace DC.Tests
             Assert.False(Directory.Exists(Remote));
         }
 
+        [Fact]
+        public void FolderThatCannotBeMadeOnTheServerShowsItsMessage()
+        {
+            MainWindowModel.Configuration.LogConfig.ServerPath = "/forbidden";
+            var model = new UploadLogsViewModel();
+            model.UploadLog();
+            Assert.Equal("Ошибка выгрузки логов. Не удалось создать папку на сервере", model.StateLabel2);
+            Assert.Equal(new[] { model.StateLabel2 }, _messages);
+        }
+
         /// <summary>Offers a package that leaves the file package + ".ran" in the install folder when it runs.</summary>
         private void Offer(string file, string version, string package)
         {

@@ -1,3 +1,4 @@
+extern alias updater;
 using System;
 using System.Diagnostics;
 using System.IO;
@@ -194,6 +195,24 @@ namespace DC.Tests
             var xml = SAConverter.SAToXml(new SAPacket { OperationCode = 26 }, config, 0);
             Assert.Contains("<ncom>3</ncom>", xml);
             Assert.Contains("<baudrate>9600</baudrate>", xml);
+        }
+    }
+
+    public class FileTracerTests
+    {
+        [Fact]
+        public void EachTracerWritesBracesAsTextToItsOwnFile()
+        {
+            var dir = Path.Combine(Path.GetTempPath(), "tracers-" + Guid.NewGuid().ToString("N"));
+            var tracers = new TraceListener[] { new DC.Shared.FileTracer(Path.Combine(dir, "a"), ".log"), new DC.Shared.FileTracer(Path.Combine(dir, "b"), ".log"),
+                new RALNEZO.PosGui.FileTracer(Path.Combine(dir, "c"), ".log"), new DC.PosGui2.FileTracer(Path.Combine(dir, "d"), ".log"), new updater::DualConnector.FileTracer(Path.Combine(dir, "e"), ".log") };
+            foreach (var tracer in tracers)
+            {
+                tracer.WriteLine("{" + Array.IndexOf(tracers, tracer) + "}");
+                tracer.Close();
+            }
+            for (var i = 0; i < tracers.Length; i++)
+                Assert.Contains("{" + i + "}\tID", File.ReadAllText(Path.Combine(dir, "abcde"[i] + ".log")));
         }
     }
 }

@@ -1,6 +1,7 @@
 using System;
 using System.Diagnostics;
 using System.IO;
+using System.Runtime.CompilerServices;
 using System.Text;
 using System.Threading;
 using System.Timers;
@@ -14,10 +15,10 @@ namespace DualConnector {
         private DateTime writeEnable;
 
         /// <summary>
-        /// The writer is static and shared by all instances, so two tracers with different prefixes
-        /// write to the same file and closing one closes it for both.
+        /// Each instance has its own writer, so two tracers with different prefixes write to
+        /// their own files.
         /// </summary>
-        private static StreamWriter fstream;
+        private StreamWriter fstream;
 
         public string CurrentFileName;
         private readonly Encoding targetEncoding;
@@ -51,6 +52,7 @@ namespace DualConnector {
             return filePrefix == other.filePrefix && fileExtension == other.fileExtension;
         }
 
+        [MethodImpl(MethodImplOptions.Synchronized)]
         public override void Close() {
             if (fstream != null) {
                 fstream.WriteLine(GetDataTime(null) + "Log closed...\tID" + Thread.CurrentThread.ManagedThreadId);
@@ -75,6 +77,7 @@ namespace DualConnector {
             base.Dispose(disposing);
         }
 
+        [MethodImpl(MethodImplOptions.Synchronized)]
         public override void Flush() {
             if (fstream != null) {
                 fstream.Flush();
@@ -82,6 +85,7 @@ namespace DualConnector {
             base.Flush();
         }
 
+        [MethodImpl(MethodImplOptions.Synchronized)]
         public override void Write(string s) {
             StreamWriter writer = GetStreamWriter();
             if (writer != null) {
@@ -90,6 +94,7 @@ namespace DualConnector {
             }
         }
 
+        [MethodImpl(MethodImplOptions.Synchronized)]
         public override void WriteLine(string s) {
             StreamWriter writer = GetStreamWriter();
             if (writer != null) {
@@ -98,6 +103,7 @@ namespace DualConnector {
             }
         }
 
+        [MethodImpl(MethodImplOptions.Synchronized)]
         public override void TraceEvent(TraceEventCache eventCache, string source, TraceEventType eventType, int id, string message) {
             if (Filter != null && !Filter.ShouldTrace(eventCache, source, eventType, id, message, null, null, null)) {
                 return;
@@ -126,6 +132,7 @@ namespace DualConnector {
             return string.Format("{0:dd.MM.yy HH:mm:ss.fff} ", dt ?? DateTime.Now);
         }
 
+        [MethodImpl(MethodImplOptions.Synchronized)]
         private void OnTimedEvent(object source, ElapsedEventArgs e) {
             if (fstream != null) {
                 if (isData) {

@@ -1,6 +1,7 @@
 using System;
 using System.Diagnostics;
 using System.IO;
+using System.Runtime.CompilerServices;
 using System.Text;
 using System.Threading;
 using System.Timers;
@@ -24,7 +25,7 @@ namespace DualConnector
         public readonly string fileExtension;
         private readonly bool _isDaily;
         private DateTime writeEnable;
-        private static StreamWriter fstream;
+        private StreamWriter fstream;
         public string CurrentFileName;
         private readonly Encoding targetEncoding;
         private bool isData;
@@ -69,6 +70,7 @@ namespace DualConnector
         /// Writes a closing line before releasing the writer. Emptying CurrentFileName marks that
         /// no file is open, and the next write reopens the file in append mode.
         /// </summary>
+        [MethodImpl(MethodImplOptions.Synchronized)]
         public override void Close()
         {
             if (fstream != null)
@@ -90,12 +92,14 @@ namespace DualConnector
             Close();
             base.Dispose(disposing);
         }
+        [MethodImpl(MethodImplOptions.Synchronized)]
         public override void Flush()
         {
             if (fstream != null)
                 fstream.Flush();
             base.Flush();
         }
+        [MethodImpl(MethodImplOptions.Synchronized)]
         public override void Write(string s)
         {
             var stream = GetStreamWriter();
@@ -105,15 +109,17 @@ namespace DualConnector
                 isData = true;
             }
         }
+        [MethodImpl(MethodImplOptions.Synchronized)]
         public override void WriteLine(string s)
         {
             var stream = GetStreamWriter();
             if (stream != null)
             {
-                stream.WriteLine(GetDataTime() + s + "\tID{0}", Thread.CurrentThread.ManagedThreadId);
+                stream.WriteLine(GetDataTime() + s + "\tID" + Thread.CurrentThread.ManagedThreadId);
                 isData = true;
             }
         }
+        [MethodImpl(MethodImplOptions.Synchronized)]
         public override void TraceEvent(TraceEventCache eventCache, string source, TraceEventType eventType,
             int id, string message)
         {
@@ -149,6 +155,7 @@ namespace DualConnector
         /// Runs on a thread-pool thread every 2 s. It flushes only if something was written since
         /// the previous tick, so an idle log causes no disk writes.
         /// </summary>
+        [MethodImpl(MethodImplOptions.Synchronized)]
         private void OnTimedEvent(object source, ElapsedEventArgs e)
         {
             if (fstream == null) return;

@@ -1,6 +1,7 @@
 using System;
 using System.Diagnostics;
 using System.IO;
+using System.Runtime.CompilerServices;
 using System.Text;
 using System.Threading;
 using System.Timers;
@@ -19,10 +20,9 @@ namespace DC.Shared
         private readonly bool _isDaily;
         private DateTime writeEnable = DateTime.MinValue;
         /// <summary>
-        /// Static, so every FileTracer instance shares one open file, and closing any instance
-        /// closes it for all of them.
+        /// Each instance has its own open file, and Close closes only that one.
         /// </summary>
-        private static StreamWriter fstream;
+        private StreamWriter fstream;
         public string CurrentFileName;
         private readonly Encoding targetEncoding;
         private bool isData;
@@ -49,6 +49,7 @@ namespace DC.Shared
             _isDaily = isDaily;
         }
 
+        [MethodImpl(MethodImplOptions.Synchronized)]
         public override void Close()
         {
             if (fstream != null)
@@ -78,6 +79,7 @@ namespace DC.Shared
             base.Dispose(disposing);
         }
 
+        [MethodImpl(MethodImplOptions.Synchronized)]
         public override void Flush()
         {
             if (fstream != null)
@@ -87,6 +89,7 @@ namespace DC.Shared
             base.Flush();
         }
 
+        [MethodImpl(MethodImplOptions.Synchronized)]
         public override void Write(string s)
         {
             StreamWriter writer = GetStreamWriter();
@@ -97,6 +100,7 @@ namespace DC.Shared
             }
         }
 
+        [MethodImpl(MethodImplOptions.Synchronized)]
         public override void WriteLine(string s)
         {
             StreamWriter writer = GetStreamWriter();
@@ -104,7 +108,7 @@ namespace DC.Shared
             {
                 // Each line gets a timestamp in front and the thread id after it, for example "…
                 // 12:07:09.123 text\tID7".
-                writer.WriteLine(GetDataTime(null) + s + "\tID{0}", Thread.CurrentThread.ManagedThreadId);
+                writer.WriteLine(GetDataTime(null) + s + "\tID" + Thread.CurrentThread.ManagedThreadId);
                 isData = true;
             }
         }
@@ -117,6 +121,7 @@ namespace DC.Shared
         /// <param name="eventType">what was the type of trace</param>
         /// <param name="id">what was the event id</param>
         /// <param name="message">what is the message associated with this trace</param>
+        [MethodImpl(MethodImplOptions.Synchronized)]
         public override void TraceEvent(TraceEventCache eventCache, string source, TraceEventType eventType, int id, string message)
         {
             // With no filter, every event is written.
@@ -160,6 +165,7 @@ namespace DC.Shared
             return string.Format("{0:dd.MM.yy HH:mm:ss.fff} ", dt ?? DateTime.Now);
         }
 
+        [MethodImpl(MethodImplOptions.Synchronized)]
         private void OnTimedEvent(Object source, ElapsedEventArgs e)
         {
             if (fstream != null)

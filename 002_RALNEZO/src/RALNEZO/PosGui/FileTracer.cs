@@ -1,6 +1,7 @@
 using System;
 using System.Diagnostics;
 using System.IO;
+using System.Runtime.CompilerServices;
 using System.Text;
 using System.Threading;
 using System.Timers;
@@ -22,7 +23,7 @@ namespace RALNEZO.PosGui
         /// <summary> Переменная хранит время, до которого не надо пытаться писать в файл</summary>
         private DateTime writeEnable;
         /// <summary>Поток записи трассы</summary>
-        private static StreamWriter fstream;
+        private StreamWriter fstream;
         /// <summary>Кодировка в которую будет выводиться текст</summary>
         private readonly Encoding targetEncoding;
         /// <summary> флаг что что-то писали</summary>
@@ -51,6 +52,7 @@ namespace RALNEZO.PosGui
             _isDaily = isDaily;
         }
 
+        [MethodImpl(MethodImplOptions.Synchronized)]
         public override void Close()
         {
             if (fstream != null)
@@ -76,6 +78,7 @@ namespace RALNEZO.PosGui
             base.Dispose(disposing);
         }
 
+        [MethodImpl(MethodImplOptions.Synchronized)]
         public override void Flush()
         {
             if (fstream != null)
@@ -85,6 +88,7 @@ namespace RALNEZO.PosGui
             base.Flush();
         }
 
+        [MethodImpl(MethodImplOptions.Synchronized)]
         public override void Write(string s)
         {
             StreamWriter fs = GetStreamWriter();
@@ -95,18 +99,18 @@ namespace RALNEZO.PosGui
             }
         }
 
+        [MethodImpl(MethodImplOptions.Synchronized)]
         public override void WriteLine(string s)
         {
             StreamWriter fs = GetStreamWriter();
             if (fs != null)
             {
-                // The thread id goes through the format argument, so a brace in s can make
-                // string.Format throw.
-                fs.WriteLine(GetDataTime(null) + s + "\tID{0}", Thread.CurrentThread.ManagedThreadId);
+                fs.WriteLine(GetDataTime(null) + s + "\tID" + Thread.CurrentThread.ManagedThreadId);
                 isData = true;
             }
         }
 
+        [MethodImpl(MethodImplOptions.Synchronized)]
         public override void TraceEvent(TraceEventCache eventCache, string source, TraceEventType eventType, int id, string message)
         {
             if (Filter == null || Filter.ShouldTrace(eventCache, source, eventType, id, message, null, null, null))
@@ -133,6 +137,7 @@ namespace RALNEZO.PosGui
             return string.Format("{0:dd.MM.yy HH:mm:ss.fff} ", dt ?? DateTime.Now);
         }
 
+        [MethodImpl(MethodImplOptions.Synchronized)]
         private void OnTimedEvent(object source, ElapsedEventArgs e)
         {
             if (fstream != null)

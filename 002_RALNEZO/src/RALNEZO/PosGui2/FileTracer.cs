@@ -1,6 +1,7 @@
 using System;
 using System.Diagnostics;
 using System.IO;
+using System.Runtime.CompilerServices;
 using System.Text;
 using System.Threading;
 using System.Timers;
@@ -14,7 +15,7 @@ namespace DC.PosGui2
         private readonly Boolean _isDaily;
 
         DateTime writeEnable;
-        private static StreamWriter fstream = null;
+        private StreamWriter fstream = null;
         private readonly Encoding targetEncoding;
 
 
@@ -43,6 +44,7 @@ namespace DC.PosGui2
             _isDaily = isDaily;
         }
 
+        [MethodImpl(MethodImplOptions.Synchronized)]
         public override void Close()
         {
             if (fstream != null)
@@ -66,6 +68,7 @@ namespace DC.PosGui2
             base.Dispose(disposing);
         }
 
+        [MethodImpl(MethodImplOptions.Synchronized)]
         public override void Flush()
         {
             if (fstream != null)
@@ -75,6 +78,7 @@ namespace DC.PosGui2
             base.Flush();
         }
 
+        [MethodImpl(MethodImplOptions.Synchronized)]
         public override void Write(string s)
         {
             StreamWriter streamWriter = GetStreamWriter();
@@ -85,16 +89,18 @@ namespace DC.PosGui2
             }
         }
 
+        [MethodImpl(MethodImplOptions.Synchronized)]
         public override void WriteLine(string s)
         {
             StreamWriter streamWriter = GetStreamWriter();
             if (streamWriter != null)
             {
-                streamWriter.WriteLine(GetDataTime() + s + "\tID{0}", Thread.CurrentThread.ManagedThreadId);
+                streamWriter.WriteLine(GetDataTime() + s + "\tID" + Thread.CurrentThread.ManagedThreadId);
                 isData = true;
             }
         }
 
+        [MethodImpl(MethodImplOptions.Synchronized)]
         public override void TraceEvent(TraceEventCache eventCache, string source, TraceEventType eventType, int id, string message)
         {
             if (Filter == null || Filter.ShouldTrace(eventCache, source, eventType, id, message, null, null, null))
@@ -120,6 +126,7 @@ namespace DC.PosGui2
         }
 
         //обработчик события таймера 
+        [MethodImpl(MethodImplOptions.Synchronized)]
         private void OnTimedEvent(Object source, ElapsedEventArgs e)
         {
             if (fstream != null)

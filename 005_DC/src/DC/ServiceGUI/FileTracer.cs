@@ -1,6 +1,7 @@
 using System;
 using System.Diagnostics;
 using System.IO;
+using System.Runtime.CompilerServices;
 using System.Text;
 using System.Threading;
 using System.Timers;
@@ -21,10 +22,9 @@ namespace DC.ServiceGUI
         private DateTime writeEnable;
 
         /// <summary>
-        /// Static, so every FileTracer instance shares one writer; Close on any instance closes it
-        /// for all of them.
+        /// Each instance has its own writer; Close closes only this instance's file.
         /// </summary>
-        private static StreamWriter fstream;
+        private StreamWriter fstream;
         private readonly Encoding targetEncoding;
         private bool isData = false;
         private int LastWriteDay;
@@ -56,6 +56,7 @@ namespace DC.ServiceGUI
             _isDaily = isDaily;
         }
 
+        [MethodImpl(MethodImplOptions.Synchronized)]
         public override void Close()
         {
             if (fstream != null)
@@ -82,6 +83,7 @@ namespace DC.ServiceGUI
             base.Dispose(disposing);
         }
 
+        [MethodImpl(MethodImplOptions.Synchronized)]
         public override void Flush()
         {
             if (fstream != null)
@@ -91,6 +93,7 @@ namespace DC.ServiceGUI
             base.Flush();
         }
 
+        [MethodImpl(MethodImplOptions.Synchronized)]
         public override void Write(string s)
         {
             {
@@ -103,6 +106,7 @@ namespace DC.ServiceGUI
             }
         }
 
+        [MethodImpl(MethodImplOptions.Synchronized)]
         public override void WriteLine(string s)
         {
             {
@@ -112,12 +116,13 @@ namespace DC.ServiceGUI
                     // Line layout: local time as "dd.MM.yy HH:mm:ss.fff", a space, the text, a
                     // tab, then "ID" and the managed thread id. Write, unlike WriteLine, adds no
                     // timestamp.
-                    writer.WriteLine(GetDataTime() + s + "\tID{0}", Thread.CurrentThread.ManagedThreadId);
+                    writer.WriteLine(GetDataTime() + s + "\tID" + Thread.CurrentThread.ManagedThreadId);
                     isData = true;
                 }
             }
         }
 
+        [MethodImpl(MethodImplOptions.Synchronized)]
         public override void TraceEvent(TraceEventCache eventCache, string source, TraceEventType eventType, int id, string message)
         {
             if (Filter == null || Filter.ShouldTrace(eventCache, source, eventType, id, message, null, null, null))
@@ -146,6 +151,7 @@ namespace DC.ServiceGUI
         {
             return String.Format("{0:dd.MM.yy HH:mm:ss.fff} ", dt ?? DateTime.Now);
         }
+        [MethodImpl(MethodImplOptions.Synchronized)]
         private void OnTimedEvent(Object source, ElapsedEventArgs e)
         {
             if (fstream == null) return;

@@ -128,12 +128,15 @@ namespace DC.Updater
 			}
 			#endregion
 
-			// A missing OrgName opens a modal dialog and then exits. This happens in silent mode
-			// too, so a run from a scheduled task blocks here until the dialog is closed.
+			// A missing OrgName opens a modal dialog and then exits. In silent mode it only
+			// exits, so a run from a scheduled task does not wait for a person.
 			if(string.IsNullOrEmpty(MainWindowModel.Configuration?.OrgName))
 			{
-				OrgDialogView window = new OrgDialogView(mainWindowModel);
-				window.ShowDialog();
+				if(!silentMode)
+				{
+					OrgDialogView window = new OrgDialogView(mainWindowModel);
+					window.ShowDialog();
+				}
 				Current.Shutdown();
 				return;
 			}

@@ -59,7 +59,7 @@ namespace DualConnector.Helpers
                                         {
                                             // result turns false once any entry is written. The
                                             // outer finally deletes the archive only while it
-                                            // stays true, e.g. for an empty folder.
+                                            // stays true, e.g. for an empty folder or an error.
                                             result = false;
                                             sourceBytes = fileStream.Read(buffer, 0, buffer.Length);
                                             zipStream.Write(buffer, 0, sourceBytes);
@@ -103,8 +103,8 @@ namespace DualConnector.Helpers
                         finally
                         {
                             // Finish writes the zip directory. It runs even when the fallback copy
-                            // throws, so the archive keeps the entries written so far, and the
-                            // exception is not rethrown.
+                            // throws; the exception then goes on to the caller and the archive is
+                            // deleted.
                             zipStream.Finish();
                             zipStream.Close();
                         }
@@ -112,6 +112,8 @@ namespace DualConnector.Helpers
                 }
                 catch (Exception)
                 {
+                    result = true;
+                    throw;
                 }
                 finally
                 {

@@ -221,6 +221,12 @@ namespace DC.Updater.ViewModels
                                             LogHelper.GetTrace.TraceInformation(StateLabel2);
                                         }
                                     }
+                                    else
+                                    {
+                                        StateLabel2 = "Ошибка выгрузки логов. Не удалось создать папку на сервере";
+                                        LogHelper.GetTrace.TraceError(StateLabel2);
+                                        MessageBoxShow(StateLabel2, "DC Updater");
+                                    }
                                     client.Disconnect();
                                 }
                                 // Source logs are deleted only after a successful upload with the
@@ -350,7 +356,7 @@ namespace DC.Updater.ViewModels
         /// missing level below it. With [root, org, guid, date] and size 4, if root/org exists
         /// (i=2), it creates root/org/guid, then root/org/guid/date. If nothing exists, i reaches 0
         /// and creation starts from root. Any exception returns false, and the caller then skips
-        /// the upload; only the trace records it.
+        /// the upload with a message.
         /// </summary>
         private bool CreateSFTPDirectories(SftpClient client, string[] dirs, int size)
         {
