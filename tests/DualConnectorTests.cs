@@ -110,6 +110,23 @@ namespace DC.Tests
         }
 
         [Fact]
+        public void SecondRunOnOneDeviceWaitsForItsOwnAnswer()
+        {
+            var manager = new ConfigManager();
+            Assert.True(manager.Load("DualConnector.xml"));
+            var device = new ProcessDevice(manager.Configuration, null, 30000);
+            var response = new SAPacket();
+            foreach (var amount in new[] { "100", "200" })
+            {
+                device.Run(new SAPacket { OperationCode = 1, Amount = amount });
+                for (var i = 0; i < 100 && device.Status != ProcessDevice.STATUS.END; i++)
+                    Thread.Sleep(50);
+                device.GetResponse(response);
+            }
+            Assert.Equal((DCLink.ErrCode.OK, "200"), (device.Error, response.Amount));
+        }
+
+        [Fact]
         public void NoServiceGivesErrorConnect()
         {
             var config = Path.Combine(_dc.Folder, "DualConnector.xml");

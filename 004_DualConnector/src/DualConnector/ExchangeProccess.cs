@@ -181,6 +181,7 @@ namespace DualConnector
 								}
 								break;
 							}
+							printing.Dispose();
 							break;
 						}
 					}

@@ -141,6 +141,7 @@ namespace DualConnector
                         }
                         Thread.Sleep(100);
                     }
+                    processPrint.Dispose();
                 }
             }
 

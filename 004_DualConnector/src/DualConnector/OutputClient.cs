@@ -111,7 +111,9 @@ namespace DualConnector
                 x509Chain.ChainPolicy.RevocationMode = X509RevocationMode.NoCheck;
                 x509Chain.ChainPolicy.ExtraStore.AddRange(this.certCollect);
 
-                if(!x509Chain.Build(cert2))
+                if(x509Chain.Build(cert2))
+                    sslPolicyErrors &= ~(SslPolicyErrors.RemoteCertificateChainErrors);
+                else
                 {
                     // ExtraStore is not working. Let's eliminate UntrustedRoot error manualy,
                     // but only for a root that is one of the given certificates
@@ -183,7 +185,7 @@ namespace DualConnector
         {
             int lenRecv = 0;
             if (SecurityStream != null)
-                lenRecv = SecurityStream.Read(buf, 0, buf.Length);
+                lenRecv = SecurityStream.Read(buf, offset, bytes);
             return lenRecv;
         }
         public void Write(Byte[] buf, int offset, int bytes)

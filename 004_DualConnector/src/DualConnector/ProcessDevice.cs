@@ -1050,7 +1050,7 @@ namespace DualConnector
                 {
                     IPAddress sIP = null;
                     if (!IPAddress.TryParse(list1[i], out sIP))
-                        sIP = Dns.GetHostAddresses(list1[i]).Where(n => n.AddressFamily == AddressFamily.InterNetwork).First();
+                        try { sIP = Dns.GetHostAddresses(list1[i]).Where(n => n.AddressFamily == AddressFamily.InterNetwork).FirstOrDefault(); } catch (SocketException) { }
                     int sPort;
                     if ((sIP != null) && int.TryParse(list1[i + 1], out sPort))
                         if ((sPort > 0) && (sPort <= UInt16.MaxValue))
@@ -1201,7 +1201,7 @@ namespace DualConnector
                 if ((cc != null) && !String.IsNullOrEmpty(cc.Subject))
                 {
                     int startSubject = cc.Subject.IndexOf("CN=");
-                    if (startSubject > 0)
+                    if (startSubject >= 0)
                     {
                         startSubject += 3;
                         if (startSubject < cc.Subject.Length)

@@ -145,6 +145,7 @@ namespace DualConnector {
                 Helpers.LogHelper.GetTrace.TraceWarning("In Serial :: Open() trying to open");
                 serial.Open();
                 isOpen = true;
+                _error = ERR.OK;
             } catch (Exception ex) {
                 Helpers.LogHelper.GetTrace.TraceWarning("In Serial :: Open() could not open, releasing mutex");
                 // The lock is released on failure because Close releases only when isOpen is true.
@@ -259,6 +260,8 @@ namespace DualConnector {
 
         public void Dispose() {
             Helpers.LogHelper.GetTrace.TraceWarning("Serial Dispose() called");
+            // An open port is closed first, so its mutex or lock is released.
+            Close();
             if (serial != null) {
                 Helpers.LogHelper.GetTrace.TraceWarning("In Serial :: Dispose() serial != null");
                 try {

@@ -472,6 +472,9 @@ namespace DualConnector
                                     // The NAK asks the terminal to resend. pNum was reduced first,
                                     // so the third bad packet ends the loop.
                                     SendByte((byte)SASignals.NAK);
+                                    // The rejected bytes are dropped, so the resend is parsed on
+                                    // its own.
+                                    packet = null;
                                     oTimer.Stop();
                                     oTimer.Start();
                                     continue;

@@ -129,8 +129,8 @@ namespace DualConnector.Helpers
                         }
                         if (bytesLeft > 0)
                         {
-                            Array.Resize(ref data, bytesLeft);
                             Array.Copy(data, data.Length - bytesLeft, data, 0, bytesLeft);
+                            Array.Resize(ref data, bytesLeft);
                             if (bytesLeft <= 5 && data[0] != (byte)TransportSA.SASignals.STX && data[0] != (byte)TransportSA.SASignals.SOH)
                             {
                                 TraceBuffer(data);

@@ -91,7 +91,11 @@ namespace DC.Shared.Process
         public void Run(SAPacket packRequest)
         {
             SArequest = packRequest;
+            Status = STATUS.INIT;
             Error = ERROR.OK;
+            SAresponse = null;
+            _waitAsync = true;
+            _response = null;
             proc = new Thread(this.Process);
             proc.Start();
         }
@@ -131,7 +135,8 @@ namespace DC.Shared.Process
                         wc.CancelAsync();
                         if (Status == STATUS.WORK && _response != null)
                         {
-                            LogHelper.GetTrace.TraceInformation(_response);
+                            // Card numbers, track data, PIN blocks and CVV2 are masked in the log.
+                            LogHelper.GetTrace.TraceInformation(System.Text.RegularExpressions.Regex.Replace(_response, "(<field id=\"(10|12|16|40|41|42|44|47|95|97)\"[^>]*>)[^<]*", "$1***"));
 
                             SAresponse = (SAPacket)SAConverter.XmlToSa(_response);
 

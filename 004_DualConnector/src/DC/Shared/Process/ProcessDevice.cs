@@ -101,12 +101,17 @@ namespace DC.Shared.Process
         }
 
         /// <summary>
-        /// This starts a new worker thread for each call. Only Error is reset here.
+        /// This starts a new worker thread for each call. The status, error, wait flag and the
+        /// previous answer are reset here, so a second call waits for its own answer.
         /// </summary>
         public void Run(SAPacket packRequest)
         {
             SArequest = packRequest;
+            Status = STATUS.INIT;
             Error = DCLink.ErrCode.OK;
+            SAresponse = null;
+            _waitAsync = true;
+            _response = null;
             proc = new Thread(Process);
             proc.Start();
         }
@@ -166,7 +171,8 @@ namespace DC.Shared.Process
                         // saw an error and has already set Error.
                         if ((Status == STATUS.WORK) && (_response != null))
                         {
-                            LogHelper.GetTrace.TraceInformation(_response);
+                            // Card numbers, track data, PIN blocks and CVV2 are masked in the log.
+                            LogHelper.GetTrace.TraceInformation(System.Text.RegularExpressions.Regex.Replace(_response, "(<field id=\"(10|12|16|40|41|42|44|47|95|97)\"[^>]*>)[^<]*", "$1***"));
                             // This is a case-sensitive substring test on the raw text. Any answer
                             // holding this exact tag is treated as an error document rather than a
                             // transaction packet.
