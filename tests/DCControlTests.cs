@@ -55,6 +55,13 @@ namespace DC.Tests
         }
 
         [Fact]
+        public void NewOperationPacksWithEmptyFieldLists()
+        {
+            var node = new SAOperation().Pack(new System.Xml.XmlDocument());
+            Assert.Equal(("", ""), (node["FIELDS"].InnerText, node["FIELDSRESP"].InnerText));
+        }
+
+        [Fact]
         public void FieldIdsAreTheNumbersDualConnectorSends()
         {
             foreach (SAOperation.E_FieldID id in Enum.GetValues(typeof(SAOperation.E_FieldID)))

@@ -190,7 +190,10 @@ namespace DC.Tests
         {
             var old = Path.Combine(_env.Install, "updater", "DCUpdater20000101.log");
             File.WriteAllText(old, "old");
+            var undated = Path.Combine(_env.Install, "updater", "DCUpdater.log");
+            File.WriteAllText(undated, "undated");
             var model = Load();
+            File.Delete(undated);
             Assert.False(File.Exists(old));
             model.OrgName = "Other shop";
             model.SaveRegistry();

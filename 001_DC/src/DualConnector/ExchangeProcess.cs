@@ -122,7 +122,7 @@ internal class ExchangeProcess : IDisposable
             // Receipt printing uses a second ProcessDevice. It runs only after a terminal payment
             // that returned receipt text, and only when the first configured device is a fiscal
             // printer.
-            if (!processDevice.IsTerminal &&
+            if (processDevice.IsTerminal &&
                 !string.IsNullOrEmpty(Response.ReceiptData) &&
                 config.Devices[0].Type == DC.Product.Devices.Models.HardwareDeviceModel.DEVICE.FISCAL_PRINTER)
             {
@@ -152,6 +152,7 @@ internal class ExchangeProcess : IDisposable
 
                     Thread.Sleep(100);
                 }
+                process.Dispose();
             }
         }
 

@@ -23,12 +23,12 @@ namespace DC.XmlGenerator.Models
              */
             var fi = enumItem.GetType().GetField(enumItem.ToString());
 
-            // Description attributes replace the enum name as the title; if the field has other
-            // attributes but no Description, the title stays null.
+            // Description attributes replace the enum name as the title; without one the enum
+            // name is kept.
             var attributes =
                 fi.GetCustomAttributes(false);
 
-            if (attributes.Length == 0)
+            if (!System.Array.Exists(attributes, a => a is DescriptionAttribute))
                 _title = enumItem.ToString();
 
             foreach (var attr in attributes)

@@ -666,7 +666,7 @@ namespace DC.Control
             else
             {
                 SendingDataControlComboBox.IsEnabled = true;
-                SendingDataControlTextBox.IsEnabled = true;
+                SendingDataControlTextBox.IsEnabled = SendingDataControlComboBox.SelectedItem.Equals(SwitchState.ON);
             }
         }
 

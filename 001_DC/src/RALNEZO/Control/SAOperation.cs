@@ -338,6 +338,10 @@ namespace DC.Control
 		/// <returns>Data of cache table in line format.</returns>
 		static private string PackFields(Dictionary<int, fieldType> flds)
 		{
+			if(flds == null)
+			{
+				return string.Empty;
+			}
 			StringBuilder sbuf = new StringBuilder(500);
 			bool first = true;
 			// Example: {4:Mandatory, 7:Optional, 9:Absent} gives "4M,7O,9", which ParseFields

@@ -483,6 +483,10 @@ namespace DualConnector.Helpers
                         {
                             _trace.TraceInformation("Can't delete outdated file {0}", fileName);
                         }
+                        catch (Exception)
+                        {
+                            // a name without a date is skipped
+                        }
                     }
                 }
                 catch

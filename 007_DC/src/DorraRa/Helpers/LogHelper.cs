@@ -228,6 +228,10 @@ namespace DualConnector.Helpers
                             _trace.TraceInformation("Can't delete outdated file {0}", filePath);
                             // ignored
                         }
+                        catch (Exception)
+                        {
+                            // a name without a date is skipped
+                        }
                     }
                 }
                 catch

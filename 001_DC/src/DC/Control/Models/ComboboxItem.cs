@@ -5,7 +5,7 @@ namespace DC.Control.Models
 {
     /// <summary>
     /// Wraps an enum value for a combo box; ToString gives the DescriptionAttribute text, or the
-    /// value name when the field has no attributes.
+    /// value name when the field has no such attribute.
     /// </summary>
     public class ComboboxItem<TEnum>
     {
@@ -19,7 +19,7 @@ namespace DC.Control.Models
 
             var customAttributes = enumItem.GetType().GetField(enumItem.ToString()).GetCustomAttributes(false);
 
-            if (customAttributes.Length == 0)
+            if (!Array.Exists(customAttributes, a => a is DescriptionAttribute))
             {
                 _title = enumItem.ToString();
             }

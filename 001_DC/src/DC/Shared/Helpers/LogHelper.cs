@@ -183,8 +183,8 @@ namespace DC.Shared.Helpers
                         {
                             string datePatrsStr = Path.GetFileNameWithoutExtension(logFileName);
                             if (datePatrsStr == null) continue;
-                            // Assumes names of the form "DualConnector" plus a separator character
-                            // followed by YYYYMMDD. For example, "DualConnector_20240105" yields
+                            // Assumes names of the form "DualConnector" followed by YYYYMMDD, as
+                            // FileTracer writes them. For example, "DualConnector20240105" yields
                             // 2024, 01 and 05.
                             string buf = datePatrsStr.Substring(13);
                             int year = int.Parse(buf.Substring(0, 4));
@@ -199,6 +199,10 @@ namespace DC.Shared.Helpers
                         catch (IOException)
                         {
                             _trace.TraceInformation("Can't delete outdated file {0}", logFileName);
+                        }
+                        catch (Exception)
+                        {
+                            // a name without a date is skipped
                         }
                     }
                 }

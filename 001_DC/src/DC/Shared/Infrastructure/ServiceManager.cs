@@ -74,6 +74,8 @@ namespace DC.Shared.Infrastructure
                     // only a prompt is shown.
                     if (IsRunAsAdmin())
                     {
+                        // The status is read anew, as the service may have changed since.
+                        service.Refresh();
                         switch (service.Status)
                         {
                             case ServiceControllerStatus.Stopped:

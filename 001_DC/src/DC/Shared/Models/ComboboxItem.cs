@@ -5,7 +5,7 @@ namespace DC.Shared.Models
 {
     /// <summary>
     /// Combobox entry for an enum value. It shows the value's DescriptionAttribute text, or the
-    /// value name when the field has no attributes.
+    /// value name when the field has no such attribute.
     /// </summary>
     public class ComboboxItem<TEnum>
     {
@@ -17,8 +17,8 @@ namespace DC.Shared.Models
             EnumItem = enumItem;
             var attributes = enumItem.GetType().GetField(enumItem.ToString()).GetCustomAttributes(false);
 
-            // If the field has attributes but no Description, _title stays null.
-            if (attributes.Length == 0)
+            // Without a Description attribute the value name is shown.
+            if (!Array.Exists(attributes, a => a is DescriptionAttribute))
                 _title = enumItem.ToString();
 
             foreach (object attr in attributes)

@@ -145,7 +145,7 @@ namespace DC.Shared.Models
         /// <summary>
         /// IPADDRESSGUI is written only when it is non-empty.
         /// </summary>
-        public bool GuiConfigSpecified
+        public bool IpAddresGuiSpecified
         {
             get { return !string.IsNullOrEmpty(IpAddresGui); }
         }

@@ -54,7 +54,7 @@ namespace DC.Shared.Models
         {
             get { return connectionType == ConnectionType.Ethernet; }
         }
-        public bool GuiConfigSpecified
+        public bool IpAddresGuiSpecified
         {
             get { return !String.IsNullOrEmpty(IpAddresGui); }
         }
