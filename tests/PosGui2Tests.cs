@@ -9,7 +9,7 @@ namespace DC.Tests
 {
     /// <summary>
     /// DC.PosGui2 parts that run without WPF types (its Core holds a WPF dialog, so it cannot load
-    /// under Mono): the config model and the request parsing.
+    /// under Mono): the config model, the request parsing and the print preview.
     /// </summary>
     public class PosGui2Tests
     {
@@ -42,6 +42,14 @@ namespace DC.Tests
             Assert.Equal(0, data.Parse("2^5^Выбор^Строка;вторая", "a;b;c"));
             Assert.Equal((2, 5, "Выбор", "Строка\nвторая", "a\nb\nc"), (data.Level, data.Control, data.Caption, data.Message, data.Queries));
             Assert.Equal(101, new MessageData(MessageData.EType.Message).Parse("1^1^c^m", "a"));
+        }
+
+        [Fact]
+        public void PrintWithoutTextIsAnError()
+        {
+            var print = new RoutePrintBox();
+            Assert.True(System.Threading.Tasks.Task.Run(() => print.Process(null)).Wait(5000));
+            Assert.Equal(DC.PosGui2.Enums.DialogResults.Error, print.DlgResult);
         }
     }
 }

@@ -43,7 +43,7 @@ namespace DC.Tests
 
         internal static string Send(string request)
         {
-            using (var client = new TcpClient("127.0.0.1", 5500))
+            using (var client = new TcpClient("127.0.0.1", 5500) { ReceiveTimeout = 20000 })
             {
                 var bytes = Cp.GetBytes(request);
                 client.GetStream().Write(bytes, 0, bytes.Length);
@@ -119,6 +119,17 @@ namespace DC.Tests
         {
             Assert.Equal("<response><type>3</type><data>16</data></response>",
                 Send("<request><type>3</type><data>2^5^Ввод^Код</data><adata>000</adata><timeout>1</timeout></request>"));
+        }
+
+        [Fact]
+        public void EditStoppedOrClosedEndsOnce()
+        {
+            const string edit = "<request><type>3</type><data>2^5^Ввод^Код</data><adata>000</adata><timeout>20</timeout></request>";
+            // a stopped dialog answers Close, which sends no reply
+            Assert.Equal("", Answer(edit, d => d.Stop()));
+            var ends = new System.Collections.Generic.List<DialogMessageBox.Results>();
+            Answer(edit, d => { d.OnFinish += ends.Add; d.Close(); });
+            Assert.Equal("None", string.Join(",", ends));
         }
 
         [Fact]

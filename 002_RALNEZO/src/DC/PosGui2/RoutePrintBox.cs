@@ -78,6 +78,8 @@ namespace DC.PosGui2
                     var s = e.Message;
                     DlgResult = DialogResults.Error;
                 }
+            else
+                DlgResult = DialogResults.Error;
             return;
         }
 
@@ -89,7 +91,7 @@ namespace DC.PosGui2
 
         public void Dispose()
         {
-            if (_dlg != null) _dlg.Close();
+            if (_dlg != null && _dlg.IsHandleCreated) _dlg.Invoke((MethodInvoker)(_dlg.Close));
             _thread.Abort();
         }
     }

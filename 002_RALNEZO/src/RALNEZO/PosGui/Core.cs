@@ -25,6 +25,8 @@ namespace RALNEZO.PosGui
 
         private State _currentState;
         private volatile bool _needStops;
+        /// <summary>Set by a worker once its accept has returned.</summary>
+        private readonly AutoResetEvent _accepted = new AutoResetEvent(false);
         private Parameters _cnf;
         private Form1 _parentForm;
         private DialogMessageBox _dlg;
@@ -119,6 +121,10 @@ namespace RALNEZO.PosGui
             {
                 return;
             }
+            finally
+            {
+                _accepted.Set();
+            }
             MakeTransaction(client);
             _parentForm.ModifyIcon(Form1.Icons.Listen);
         }
@@ -140,9 +146,11 @@ namespace RALNEZO.PosGui
                         if (listener.Pending())
                         {
                             // Each pending connection gets a new Worker thread. That thread calls
-                            // AcceptTcpClient, so the accept happens there and not in this loop.
+                            // AcceptTcpClient, and the loop waits until it has, so one connection
+                            // gets one worker.
                             threadWorker = new Thread(Worker);
                             threadWorker.Start(oListener);
+                            _accepted.WaitOne();
                         }
                         else
                         {

@@ -186,7 +186,8 @@ namespace RALNEZO.PosGui
             else if (maskedTextBox1.Visible)
             {
                 UserEnter = maskedTextBox1.Text;
-                if (!maskedTextBox1.MaskCompleted && DialogReturn != Results.Timeout)
+                // A user close reports once, below.
+                if (!maskedTextBox1.MaskCompleted && DialogReturn != Results.Timeout && e.CloseReason != CloseReason.UserClosing)
                 {
                     DialogReturn = Results.None;
                     if(OnFinish != null)
@@ -243,7 +244,8 @@ namespace RALNEZO.PosGui
                 else if (modeWindow == MODE.EDIT)
                 {
                     UserEnter = maskedTextBox1.Text;
-                    if (!maskedTextBox1.MaskCompleted && DialogReturn != Results.Timeout)
+                    // Timeout, Close and None have already been reported by the path that hides.
+                    if (!maskedTextBox1.MaskCompleted && DialogReturn != Results.Timeout && DialogReturn != Results.Close && DialogReturn != Results.None)
                     {
                         DialogReturn = Results.None;
                         if (OnFinish != null)

@@ -244,7 +244,7 @@ namespace RALNEZO.PosGui
                 Invoke((MethodInvoker)delegate { NeedShow(own); });
 				
 			}
-			else
+			else if (!IsDisposed)
 			{
 				// If the form is already shown, this hide raises VisibleChanged. In EDIT mode with
 				// an incomplete mask, that reports None through OnFinish before the form is shown

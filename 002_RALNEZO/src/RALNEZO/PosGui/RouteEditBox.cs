@@ -79,9 +79,9 @@ namespace RALNEZO.PosGui
 
         private void _dlg_OnFinish(DialogMessageBox.Results dlgResult)
         {
-            DlgResult = dlgResult;
             // UserEnter is read inside the callback, before needFinish releases the worker.
             UserData = _dlg.UserEnter;
+            DlgResult = dlgResult;
             needFinish = true;
         }
 

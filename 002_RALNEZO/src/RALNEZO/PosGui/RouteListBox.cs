@@ -70,8 +70,8 @@ namespace RALNEZO.PosGui
 
         private void _dlg_OnFinish(DialogMessageBox.Results dlgResult)
         {
-            DlgResult = dlgResult;
             UserData = _dlg.UserEnter;
+            DlgResult = dlgResult;
             needFinish = true;
         }
 

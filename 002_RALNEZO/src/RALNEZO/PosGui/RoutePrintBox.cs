@@ -69,16 +69,18 @@ namespace RALNEZO.PosGui
                     DlgResult = DialogMessageBox.Results.Error;
                 }
             }
+            else
+                DlgResult = DialogMessageBox.Results.Error;
         }
 
         private void DlgFormClosing(object sender, FormClosingEventArgs e)
         {
-            _owner.FormClosed -= OwnerOnFormClosed;
+            if (_owner != null) _owner.FormClosed -= OwnerOnFormClosed;
         }
 
         public void Dispose()
         {
-            _dlg?.Close();
+            if (_dlg != null && _dlg.IsHandleCreated) _dlg.Invoke(new MethodInvoker(_dlg.Close));
             _thread.Abort();
         }
     }

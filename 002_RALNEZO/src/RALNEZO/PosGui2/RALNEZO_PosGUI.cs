@@ -108,6 +108,7 @@ namespace DC.PosGui2
         private State _currentState = State.NoInit;
 
         private volatile bool _needStops;
+        private readonly AutoResetEvent _accepted = new AutoResetEvent(false);
 
         public Core(MainViewModel parentform)
         {
@@ -190,7 +191,9 @@ namespace DC.PosGui2
         {
             try
             {
-                TcpClient client1 = (oListener as TcpListener).AcceptTcpClient();
+                TcpClient client1;
+                try { client1 = (oListener as TcpListener).AcceptTcpClient(); }
+                finally { _accepted.Set(); }
                 this.MakeTransaction(client1);
                 _parentForm.CurrentIcon = IconsType.Listen;
             }
@@ -216,6 +219,7 @@ namespace DC.PosGui2
                         {
                             threadWorker = new Thread(new ParameterizedThreadStart(Worker));
                             threadWorker.Start(oListener);
+                            _accepted.WaitOne();
                         }
                         else
                         {
@@ -696,7 +700,7 @@ namespace DC.PosGui2
             try
             {
                 XmlSerializer serializer = new XmlSerializer(typeof(PosGUIModel));
-                using (FileStream stream = new FileStream(fileName, FileMode.Open))
+                using (FileStream stream = new FileStream(fileName, FileMode.Open, FileAccess.Read))
                 {
                     Configuration = (PosGUIModel)serializer.Deserialize(stream);
                 }

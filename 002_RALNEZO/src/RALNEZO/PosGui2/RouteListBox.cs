@@ -62,8 +62,8 @@ namespace DC.PosGui2
 
         void _dlg_OnFinish(DialogResults dlgResult)
         {
-            DlgResult = dlgResult;
             UserData = dialogModel.UserEnter;
+            DlgResult = dlgResult;
             needFinish = true;
             dialogModel.OnFinish -= _dlg_OnFinish;
         }

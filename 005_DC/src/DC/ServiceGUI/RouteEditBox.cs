@@ -77,8 +77,8 @@ namespace DC.ServiceGUI
         /// </summary>
         void _dlg_OnFinish(DialogMessageBox.Results dlgResult)
         {
-            DlgResult = dlgResult;
             UserData  = _dlg.UserEnter;
+            DlgResult = dlgResult;
             needFinish = true;
         }
 
