@@ -60,7 +60,7 @@ namespace DC.XmlGenerator.Infrastructure
             try
             {
                 var serializer = new XmlSerializer(typeof(ConfigurationModel));
-                using (var fs = new FileStream(fileName, FileMode.Open))
+                using (var fs = new FileStream(fileName, FileMode.Open, FileAccess.Read))
                 {
                     // On failure the previous Configuration is kept and the error message is shown
                     // to the user.

@@ -67,7 +67,7 @@ namespace EmailPlugIn.Infrastructure
         {
             XmlSerializer serializer = new XmlSerializer(typeof(EmailPlugIn.Models.ConfigurationModel));
 
-            using (FileStream fs = new FileStream(fileName, FileMode.Open))
+            using (FileStream fs = new FileStream(fileName, FileMode.Open, FileAccess.Read))
             {
                 Configuration = (EmailPlugIn.Models.ConfigurationModel)serializer.Deserialize(fs);
 

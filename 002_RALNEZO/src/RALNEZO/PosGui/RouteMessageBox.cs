@@ -20,7 +20,7 @@ namespace RALNEZO.PosGui
         /// Unlike the other routes this flag is not volatile, although it is written in the
         /// callback and read in the worker loop.
         /// </summary>
-        private bool needFinish;
+        private volatile bool needFinish;
 
         public RouteMessageBox(DialogMessageBox dlg) : this()
         {

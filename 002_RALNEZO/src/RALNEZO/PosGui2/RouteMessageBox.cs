@@ -13,7 +13,7 @@ namespace DC.PosGui2
     {
         private readonly Thread _thread;
 
-        private bool needFinish;
+        private volatile bool needFinish;
 
         public RouteMessageBox()
         {

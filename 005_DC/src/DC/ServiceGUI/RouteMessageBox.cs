@@ -15,7 +15,7 @@ namespace DC.ServiceGUI
         private DialogMessageBox _dlg;
         public volatile DialogMessageBox.Results DlgResult;
         private readonly IWin32Window _owner;
-        private bool needFinish;
+        private volatile bool needFinish;
 
         public RouteMessageBox(DialogMessageBox dlg)
             : this()

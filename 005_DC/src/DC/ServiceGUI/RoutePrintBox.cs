@@ -40,7 +40,11 @@ namespace DC.ServiceGUI
         {
             // Takes the text itself, not a MessageData.
             var mesData = oMesData as String;
-            if (mesData == null) return;
+            if (mesData == null)
+            {
+                DlgResult = DialogMessageBox.Results.Error;
+                return;
+            }
             try
             {
                 _dlg = new FormPrint();
@@ -61,7 +65,7 @@ namespace DC.ServiceGUI
         {
             // Unhooks from the owner once this window closes, so a later owner close does not
             // invoke on it.
-            _owner.FormClosed -= OwnerOnFormClosed;
+            if (_owner != null) _owner.FormClosed -= OwnerOnFormClosed;
         }
 
         public void Process(Object mesData)
@@ -75,7 +79,7 @@ namespace DC.ServiceGUI
 
         public void Dispose()
         {
-            if (_dlg != null) _dlg.Close();
+            if (_dlg != null && _dlg.IsHandleCreated) _dlg.Invoke(new MethodInvoker(_dlg.Close));
             _thread.Abort();
         }
     }

@@ -119,7 +119,8 @@ namespace RALNEZO.ServiceGUI
         }
 
         /// <summary>
-        /// Resets everything a previous dialog left behind; every ShowSetting call starts here.
+        /// Resets everything a previous dialog left behind, the buttons an edit disabled included;
+        /// every ShowSetting call starts here.
         /// </summary>
         private void InitInternal()
         {
@@ -129,6 +130,7 @@ namespace RALNEZO.ServiceGUI
             _button1 = Results.None;
             _button2 = Results.None;
             _button3 = Results.None;
+            button1.Enabled = button2.Enabled = button3.Enabled = true;
             listBox1.Visible = false;
             listBox1.Items.Clear();
             maskedTextBox1.Visible = false;
@@ -335,8 +337,9 @@ namespace RALNEZO.ServiceGUI
 
                 //отображать будем список
                 listBox1.Visible = true;
-                // An empty list makes this assignment throw ArgumentOutOfRangeException.
-                listBox1.SelectedIndex = 0;
+                // An empty list keeps no selection.
+                if (listBox1.Items.Count > 0)
+                    listBox1.SelectedIndex = 0;
 
                 modeWindow = MODE.LIST;
             }
@@ -571,7 +574,8 @@ namespace RALNEZO.ServiceGUI
                     UserEnter = maskedTextBox1.Text;
                     if (!maskedTextBox1.MaskCompleted)
                     {
-                        if (DialogReturn != Results.Timeout)
+                        // Timeout and None have already been reported by the path that hides.
+                        if (DialogReturn != Results.Timeout && DialogReturn != Results.None)
                         {
                             DialogReturn = Results.None;
                             if (OnFinish != null) OnFinish(DialogReturn);

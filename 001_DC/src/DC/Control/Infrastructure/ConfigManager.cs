@@ -71,7 +71,7 @@ namespace DC.Control.Infrastructure
             {
                 var serializer = new XmlSerializer(typeof(ConfigurationModel));
 
-                using (var file = new FileStream(Path.Combine(PathsHelper.GetInstallFolder(), fileName), FileMode.Open))
+                using (var file = new FileStream(Path.Combine(PathsHelper.GetInstallFolder(), fileName), FileMode.Open, FileAccess.Read))
                 {
                     // Configuration is replaced only after deserialization succeeds, so a bad file
                     // never leaves it half-loaded.

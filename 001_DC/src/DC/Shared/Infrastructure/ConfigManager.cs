@@ -74,7 +74,7 @@ namespace DC.Shared.Infrastructure
             {
                 var reader = new XmlSerializer(typeof(ConfigurationModel));
                 // A missing file throws here, and Load returns false.
-                using (var file = new FileStream(Path.Combine(PathsHelper.GetInstallFolderDC(), fileName), FileMode.Open))
+                using (var file = new FileStream(Path.Combine(PathsHelper.GetInstallFolderDC(), fileName), FileMode.Open, FileAccess.Read))
                     Configuration = (ConfigurationModel)reader.Deserialize(file);
 
                 return true;

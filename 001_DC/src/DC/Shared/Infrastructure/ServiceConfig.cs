@@ -103,7 +103,7 @@ namespace DC.Shared.Infrastructure
             try
             {
                 var xmlSerializer = new XmlSerializer(typeof(ServiceConfigurationModel));
-                using (var fs = new FileStream(Path.Combine(PathsHelper.GetInstallFolder(), fileName), FileMode.Open))
+                using (var fs = new FileStream(Path.Combine(PathsHelper.GetInstallFolder(), fileName), FileMode.Open, FileAccess.Read))
                 {
                     Configuration = (ServiceConfigurationModel)xmlSerializer.Deserialize(fs);
                 }

@@ -71,7 +71,7 @@ namespace DC.Shared.Infrastructure
             try
             {
                 var serializer = new XmlSerializer(typeof(ServiceConfigurationModel));
-                using (var fileStream = new FileStream(Path.Combine(PathsHelper.GetInstallFolder(), fileName), FileMode.Open))
+                using (var fileStream = new FileStream(Path.Combine(PathsHelper.GetInstallFolder(), fileName), FileMode.Open, FileAccess.Read))
                 {
                     Configuration = (ServiceConfigurationModel)serializer.Deserialize(fileStream);
                 }
