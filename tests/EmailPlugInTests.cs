@@ -88,6 +88,23 @@ namespace DC.Tests
         }
 
         [Theory]
+        [InlineData("LOG")]
+        [InlineData("ZIP")]
+        public void LogThatCannotBeReadKeepsTheLogs(string format)
+        {
+            var today = Path.Combine(_folder, "DualConnector" + DateTime.Now.ToString("yyyyMMdd") + ".log");
+            var locked = Path.Combine(_folder, "DualConnector" + DateTime.Now.AddDays(-1).ToString("yyyyMMdd") + ".log");
+            File.WriteAllText(locked, "yesterday");
+            string[] attachments;
+            using (new FileStream(locked, FileMode.Open, FileAccess.ReadWrite, FileShare.None))
+                attachments = ExchangeAndCollect(26, _smtp.Config(format, "CONNECTION", "ON"));
+            // the other logs still go out as files; a zip is only sent whole
+            Assert.Equal(format == "LOG" ? new[] { Path.GetFileName(today) } : new string[0], attachments);
+            Assert.Equal("yesterday", File.ReadAllText(locked));
+            Assert.NotEqual(0, new FileInfo(today).Length);
+        }
+
+        [Theory]
         [InlineData(26, "RECONCILIATION")]
         [InlineData(59, "CONNECTION")]
         [InlineData(1, "CONNECTION")]

@@ -164,6 +164,8 @@ namespace EmailPlugIn
                 CheckConfig();
 
                 bool message_sended = false;  
+                // False once a log could not be attached; such logs are not cleared.
+                bool all_attached = true;
 
                 using (MailMessage mail = new MailMessage())
                 {
@@ -203,7 +205,7 @@ namespace EmailPlugIn
                         foreach (string fileName in Directory.GetFiles(logsPath, "DualConnector*.log", SearchOption.TopDirectoryOnly))
                         {
                             // Set before the copy, so a file whose copy fails still counts and the
-                            // mail may be sent with fewer attachments.
+                            // mail may be sent with fewer attachments; the logs are then kept.
                             add_attach = true; 
                             try
                             {
@@ -219,7 +221,7 @@ namespace EmailPlugIn
                                 mail.Attachments.Add(data);
 
                             }
-                            catch { }; 
+                            catch { all_attached = false; }; 
                         }
                     }
                     else
@@ -227,8 +229,8 @@ namespace EmailPlugIn
                         //создаём zip
                         CompressFile(zipFileName, logsPath);
 
-                        // CompressFile swallows its errors and deletes an empty zip, so only
-                        // existence tells whether there is something to send.
+                        // CompressFile deletes an empty zip and passes its errors on after
+                        // deleting the zip, so existence tells whether there is something to send.
                         if (File.Exists(zipFileName))
                         {
                             add_attach = true; 
@@ -260,7 +262,7 @@ namespace EmailPlugIn
                 // mailing fails.
                 if (_configManager.Configuration.ClearLog == EmailPlugIn.Enums.SwitchState.ON)
                 {
-                    if (_context.LogHelper != null && message_sended)
+                    if (_context.LogHelper != null && message_sended && all_attached)
                     {
                         _context.LogHelper.ClearLogs();
                     }
@@ -290,8 +292,8 @@ namespace EmailPlugIn
         }
 
         /// <summary>
-        /// Writes every DualConnector*.log in folderName into one zip; all errors are swallowed and
-        /// the zip is removed if no entry was written.
+        /// Writes every DualConnector*.log in folderName into one zip; the zip is removed if no entry
+        /// was written, or on an error, which then goes on to the caller.
         /// </summary>
         private static void CompressFile(string outPathName, string folderName)
         {
@@ -324,8 +326,8 @@ namespace EmailPlugIn
                                         // Entry time is the packing time, not the file's write
                                         // time.
                                         entry.DateTime = DateTime.Now;
-                                        // Size taken before reading; a log growing meanwhile can
-                                        // disagree with the bytes actually written.
+                                        // Size taken before reading; a log growing meanwhile is
+                                        // packed up to that size only.
                                         entry.Size = new FileInfo(fileName).Length;
                                         s.PutNextEntry(entry);
                                         int sizeRead;
@@ -335,7 +337,7 @@ namespace EmailPlugIn
                                             // archive with at least one entry, even an empty file,
                                             // is kept.
                                             remove_zip = false; 
-                                            sizeRead = ReadStream.Read(buffer, 0, buffer.Length);
+                                            sizeRead = ReadStream.Read(buffer, 0, (int)Math.Min(buffer.Length, entry.Size - ReadStream.Position));
                                             // The final Write has sizeRead 0, which adds nothing.
                                             s.Write(buffer, 0, sizeRead);
 
@@ -353,7 +355,7 @@ namespace EmailPlugIn
                                     {
                                         ICSharpCode.SharpZipLib.Zip.ZipEntry entry = new ICSharpCode.SharpZipLib.Zip.ZipEntry(Path.GetFileName(fileName));
                                         entry.DateTime = DateTime.Now;
-                                        entry.Size = new FileInfo(fileName).Length;
+                                        entry.Size = new FileInfo(fname).Length;
                                         s.PutNextEntry(entry);
                                         int sizeRead;
                                         do
@@ -385,7 +387,8 @@ namespace EmailPlugIn
                 }
                 catch (Exception)
                 {
-                   
+                    remove_zip = true;
+                    throw;
                 }
                 finally
                 {

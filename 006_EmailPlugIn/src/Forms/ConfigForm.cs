@@ -125,10 +125,11 @@ namespace EmailPlugIn.Forms
                     config.SMTPServer = SMTPServTextBox.Text;
                 }
 
-                if(!string.IsNullOrEmpty(SMTPPortTextBox.Text))
+                if(!string.IsNullOrWhiteSpace(SMTPPortTextBox.Text))
                 {
                     // The "00000" mask with a space prompt can leave spaces in unfilled positions.
-                    // These are stripped before parsing, so "25   " gives 25. The mask allows at
+                    // These are stripped before parsing, so "25   " gives 25; a field of spaces
+                    // only keeps the port as it was. The mask allows at
                     // most five digits, so values up to 99999 can reach this line.
                     config.SMTPPort = Convert.ToInt32(SMTPPortTextBox.Text.Replace(" ", string.Empty));
                 }
