@@ -42,6 +42,7 @@ namespace DC.Tests
         public readonly Dictionary<string, RequestState> PlannedPackages = new Dictionary<string, RequestState>();
         public readonly Dictionary<string, FeatureState> PlannedFeatures = new Dictionary<string, FeatureState>();
         public bool Installed, FailApply;
+        public int DetectStatus;
         public LaunchAction PlannedAction;
         public int? ExitCode;
         public readonly ManualResetEventSlim Quitted = new ManualResetEventSlim();
@@ -95,7 +96,7 @@ namespace DC.Tests
                         _ba.OnDetectMsiFeature(package, feature, Installed ? FeatureState.Local : FeatureState.Absent);
                 _ba.OnDetectPackageComplete(package, 0, Installed ? PackageState.Present : PackageState.Absent);
             }
-            _ba.OnDetectComplete(0);
+            _ba.OnDetectComplete(DetectStatus);
         }
 
         public void Plan(LaunchAction action)
@@ -315,6 +316,15 @@ namespace DC.Tests
             _engine.RunApply();
             Assert.True(_engine.Quitted.Wait(10000));
             Assert.Equal((exitCode, RequestState.Present), (_engine.ExitCode.Value, _engine.PlannedPackages["DualConnector"]));
+        }
+
+        [Fact]
+        public void SilentInstallWithFailedDetectionQuitsWithItsStatus()
+        {
+            _engine = new EngineStandIn(_ba, LaunchAction.Install, Display.None) { DetectStatus = unchecked((int)0x80070005) };
+            ((IBootstrapperApplication)_ba).OnStartup();
+            Assert.True(_engine.Quitted.Wait(10000));
+            Assert.Equal((unchecked((int)0x80070005), 0), (_engine.ExitCode.Value, _engine.PlannedPackages.Count));
         }
     }
 

@@ -35,7 +35,8 @@ namespace WpfCommonInstaller.Interfaces
 
         ~RegistryEditor()
         {
-            _mKey.Close();
+            // The key stays null when the constructor could not open it.
+            _mKey?.Close();
         }
     }
 }

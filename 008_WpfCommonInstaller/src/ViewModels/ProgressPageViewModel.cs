@@ -122,9 +122,12 @@ namespace WpfCommonInstaller.ViewModels
                 {
                     foreach (var package in Shell.Bootstrapper.ParamsModel.Packages)
                     {
-                        if (Registry.CurrentUser.OpenSubKey(String.Format(@"Software\LANLARA\{0}", package.Id), true) != null)
+                        using (var key = Registry.CurrentUser.OpenSubKey(String.Format(@"Software\LANLARA\{0}", package.Id), true))
                         {
-                            Registry.CurrentUser.DeleteSubKey(String.Format(@"Software\LANLARA\{0}", package.Id));
+                            if (key != null)
+                            {
+                                Registry.CurrentUser.DeleteSubKey(String.Format(@"Software\LANLARA\{0}", package.Id));
+                            }
                         }
                     }
                 }

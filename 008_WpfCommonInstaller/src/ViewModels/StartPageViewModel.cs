@@ -54,8 +54,8 @@ namespace WpfCommonInstaller.ViewModels
             Shell.Bootstrapper.Engine.Log(LogLevel.Verbose, "AutomaticallyInstall Selected");
             Shell.Bootstrapper.ParamsModel.ActionType = InstallActionType.Automatic;
             
-            // These handlers feed the states chosen in the view models into planning. Only
-            // PlanComplete is detached below; the two planning handlers stay attached.
+            // These handlers feed the states chosen in the view models into planning; all three
+            // are detached once the plan is complete.
             Shell.Bootstrapper.PlanPackageBegin += SetPackagePlannedState;
             Shell.Bootstrapper.PlanMsiFeature += SetFeaturePlannedState;
             Shell.Bootstrapper.PlanComplete += BootstrapperOnPlanComplete;
@@ -107,6 +107,8 @@ namespace WpfCommonInstaller.ViewModels
         private void BootstrapperOnPlanComplete(object sender, PlanCompleteEventArgs e)
         {
             Shell.Bootstrapper.PlanComplete -= BootstrapperOnPlanComplete;
+            Shell.Bootstrapper.PlanPackageBegin -= SetPackagePlannedState;
+            Shell.Bootstrapper.PlanMsiFeature -= SetFeaturePlannedState;
             Shell.Navigate(Pages.ProgressPage);
         }
 
