@@ -277,8 +277,7 @@ namespace DC.XmlGenerator.Infrastructure
 
             try
             {
-                // Values are inserted without XML escaping, so a path with characters such as &
-                // would produce invalid XML.
+                // The log path is XML-escaped; the other values are names and numbers.
                 string contentToWrite = templateConfigHeader;
 
                 contentToWrite += templateConfigLog1;
@@ -287,7 +286,7 @@ namespace DC.XmlGenerator.Infrastructure
 
                 if (!string.IsNullOrEmpty(_currentLogPath))
                 {
-                    contentToWrite += string.Format(templateConfigLogPath, _currentLogPath);
+                    contentToWrite += string.Format(templateConfigLogPath, System.Security.SecurityElement.Escape(_currentLogPath));
                 }
 
                 if (!string.IsNullOrEmpty(_currentLogClearTime))
