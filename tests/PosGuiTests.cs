@@ -43,7 +43,7 @@ namespace DC.Tests
 
         internal static string Send(string request)
         {
-            using (var client = new TcpClient("127.0.0.1", 5500) { ReceiveTimeout = 20000 })
+            using (var client = new TcpClient("127.0.0.1", 5500))
             {
                 var bytes = Cp.GetBytes(request);
                 client.GetStream().Write(bytes, 0, bytes.Length);
