@@ -26,7 +26,7 @@ namespace DC.Control
 			// visible either way.
 			this.TabServiceGenerator.Visibility = flService ? Visibility.Visible : Visibility.Collapsed;
 			this.TabXMLGenerator.Visibility = flService ? Visibility.Collapsed : Visibility.Visible;
-			this.TabTestConnectionView.Visibility = flService ? Visibility.Visible : Visibility.Visible;
+			this.TabTestConnectionView.Visibility = Visibility.Visible;
 			this.TabServiceGenerator.IsSelected = flService;
 			#endregion
 		}

@@ -27,8 +27,8 @@ namespace DC.Control
 		/// <summary>
 		/// Name file for save.
 		/// </summary>
-		private static string defaultFileName1 = "Receipt.txt";
-		private static string defaultFileName2 = "Report.txt";
+		private static string defaultReceiptFileName = "Receipt.txt";
+		private static string defaultReportFileName = "Report.txt";
 
 		/// <summary>
 		/// Signature of function.
@@ -106,7 +106,7 @@ namespace DC.Control
 				{
 					// Relative name, so the file lands in the current working directory:
 					// Report.txt for reports, Receipt.txt for receipts.
-					var defaultfile = this.report ? ReceiptWindow.defaultFileName2 : ReceiptWindow.defaultFileName1;
+					var defaultfile = this.report ? ReceiptWindow.defaultReportFileName : ReceiptWindow.defaultReceiptFileName;
 					using(FileStream fs = new FileStream(defaultfile, FileMode.OpenOrCreate, FileAccess.Write))
 					{
 						using(StreamWriter sw = new StreamWriter(fs, Encoding.Default))

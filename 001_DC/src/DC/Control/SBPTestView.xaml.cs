@@ -755,7 +755,7 @@ namespace DC.Control
         //--------------------------------------------------------------------------------
         private int Exchange(SAOperation operation, out SAOperation outData, int timeout)
         {
-            int rezult = -1;
+            int result = -1;
             // outData is never null on return, even after an exception, so callers can index its
             // fields.
             outData = new SAOperation();
@@ -786,41 +786,41 @@ namespace DC.Control
                 // The error text is read before FreeResources, which releases the link.
                 string errorDescription = dc.ErrorDescription;
                 dc.FreeResources();
-                string desc_2 = "Execution error. " + errorDescription;
+                string statusDescription = "Execution error. " + errorDescription;
                 // Заполнить результирующий пакет
                 if (outPacket != null)
                 {
                     // The raw status is the return value. Only 1 means approved to the callers.
-                    rezult = outPacket.Status;
+                    result = outPacket.Status;
                     switch (outPacket.Status)
                     {
                         case 1:
-                            desc_2 = "Approved";
+                            statusDescription = "Approved";
                             break;
                         case 0:
-                            desc_2 = "Undefined status";
+                            statusDescription = "Undefined status";
                             break;
                         case 13:
-                            desc_2 = "Emergency cancellation";
+                            statusDescription = "Emergency cancellation";
                             break;
                         case 16:
-                            desc_2 = "Decline";
+                            statusDescription = "Decline";
                             break;
                         case 17:
-                            desc_2 = "Executed OFFLINE";
+                            statusDescription = "Executed OFFLINE";
                             break;
                         case 34:
-                            desc_2 = "No connection";
+                            statusDescription = "No connection";
                             break;
                         case 53:
-                            desc_2 = "Transaction aborted";
+                            statusDescription = "Transaction aborted";
                             break;
                     }
                     GetDataFields(outPacket, ref outData);
                     // For a negative status, the description goes into field 19 of the response.
-                    if (rezult < 0)
+                    if (result < 0)
                     {
-                        outData.fieldValues[19] = desc_2;
+                        outData.fieldValues[19] = statusDescription;
                     }
                 }
             }
@@ -828,7 +828,7 @@ namespace DC.Control
             {
                 MessageBox.Show("Execute Error: " + ex.Message, "Error!", MessageBoxButton.OK, MessageBoxImage.Hand);
             }
-            return rezult;
+            return result;
         }
 
         /// <summary>
@@ -1017,7 +1017,7 @@ namespace DC.Control
         private static int GetDataFields(ISAPacket ipacket, ref SAOperation outData)
         {
             // Заполнение результирующего пакета
-            int rezult = -1;
+            int result = -1;
             if (outData != null)
             {
                 SAPacket packet = ipacket as SAPacket;
@@ -1134,7 +1134,7 @@ namespace DC.Control
                 outData.fieldValues[(int)SAOperation.E_FieldID.
                                    ID_RECEIPT_DATA] = packet.ReceiptData;
             }
-            return rezult;
+            return result;
         }
 
         #endregion

@@ -92,14 +92,14 @@ namespace DC.Control
                     string caption = (string)ports.GetPropertyValue("Caption");
                     string manufacturer = (string)ports.GetPropertyValue("Manufacturer");
 
-                    string un = "pax";                    // Паксники
-                    string mn = @"verifone";              // Verifone (через тот же рамулятор паксников)
+                    string paxManufacturer = "pax";                    // Паксники
+                    string verifoneManufacturer = @"verifone";              // Verifone (через тот же рамулятор паксников)
                     // Only devices whose manufacturer contains "pax" or "verifone", in any case,
                     // are taken. Others are skipped, and an empty string is returned when none
                     // match.
                     if (manufacturer != null
-                        && ((manufacturer.IndexOf(un, StringComparison.OrdinalIgnoreCase) >= 0)
-                        || (manufacturer.IndexOf(mn, StringComparison.OrdinalIgnoreCase) >= 0)))
+                        && ((manufacturer.IndexOf(paxManufacturer, StringComparison.OrdinalIgnoreCase) >= 0)
+                        || (manufacturer.IndexOf(verifoneManufacturer, StringComparison.OrdinalIgnoreCase) >= 0)))
                     {
                         // A caption such as "(COM12)" also contains "COM1", so Max picks the
                         // longest match: "COM12" sorts after "COM1".
@@ -386,7 +386,7 @@ namespace DC.Control
         {
             LoadFromFile();
         }
-        private void OnLoad2ButtonClick(object sender, RoutedEventArgs e)
+        private void OnLoadFromFileButtonClick(object sender, RoutedEventArgs e)
         {
             LoadFromFileDC();
         }

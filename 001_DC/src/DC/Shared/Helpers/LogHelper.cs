@@ -181,12 +181,12 @@ namespace DC.Shared.Helpers
                     {
                         try
                         {
-                            string datePatrsStr = Path.GetFileNameWithoutExtension(logFileName);
-                            if (datePatrsStr == null) continue;
+                            string datePartsStr = Path.GetFileNameWithoutExtension(logFileName);
+                            if (datePartsStr == null) continue;
                             // Assumes names of the form "DualConnector" followed by YYYYMMDD, as
                             // FileTracer writes them. For example, "DualConnector20240105" yields
                             // 2024, 01 and 05.
-                            string buf = datePatrsStr.Substring(13);
+                            string buf = datePartsStr.Substring(13);
                             int year = int.Parse(buf.Substring(0, 4));
                             int month = int.Parse(buf.Substring(4, 2));
                             int day = int.Parse(buf.Substring(6, 2));
