@@ -80,16 +80,16 @@ namespace RALNEZO.PosGui
                     }
                     var nodeCodePage = root.SelectSingleNode("codepage");
                     if (nodeCodePage != null && !string.IsNullOrEmpty(nodeCodePage.InnerText) &&
-                        int.TryParse(nodeCodePage.InnerText, out int m1))
+                        int.TryParse(nodeCodePage.InnerText, out int codePage))
                     {
-                        CodePage = m1;
+                        CodePage = codePage;
                     }
 
                     var nodeReadTimeoutms = root.SelectSingleNode("readtimeoutms");
                     if (nodeReadTimeoutms != null && !string.IsNullOrEmpty(nodeReadTimeoutms.InnerText) &&
-                        int.TryParse(nodeReadTimeoutms.InnerText, out int m2))
+                        int.TryParse(nodeReadTimeoutms.InnerText, out int readTimeoutms))
                     {
-                        ReadTimeoutms = m2;
+                        ReadTimeoutms = readTimeoutms;
                     }
 
                     var nodeCloseable = root.SelectSingleNode("closeable");
@@ -109,23 +109,23 @@ namespace RALNEZO.PosGui
 
                     var nodeFontSize = root.SelectSingleNode("fontsize");
                     if (nodeFontSize != null && !string.IsNullOrEmpty(nodeFontSize.InnerText) &&
-                        int.TryParse(nodeFontSize.InnerText, out int m3))
+                        int.TryParse(nodeFontSize.InnerText, out int fontSize))
                     {
-                        FontSize = m3;
+                        FontSize = fontSize;
                     }
 
                     var nodeWidth = root.SelectSingleNode("width");
                     if (nodeWidth != null && !string.IsNullOrEmpty(nodeWidth.InnerText) &&
-                        int.TryParse(nodeWidth.InnerText, out int m5))
+                        int.TryParse(nodeWidth.InnerText, out int width))
                     {
-                        Width = m5;
+                        Width = width;
                     }
 
                     var nodeHeight = root.SelectSingleNode("height");
                     if (nodeHeight != null && !string.IsNullOrEmpty(nodeHeight.InnerText) &&
-                        int.TryParse(nodeHeight.InnerText, out int m4))
+                        int.TryParse(nodeHeight.InnerText, out int height))
                     {
-                        Height = m4;
+                        Height = height;
                     }
                 }
             }
