@@ -280,7 +280,7 @@ namespace DC.XmlGenerator.Infrastructure
                 // The log path is XML-escaped; the other values are names and numbers.
                 string contentToWrite = templateConfigHeader;
 
-                contentToWrite += templateConfigLog1;
+                contentToWrite += templateConfigLogStart;
 
                 contentToWrite += string.Format(templateConfigLogType, _currentLogType);
 
@@ -294,7 +294,7 @@ namespace DC.XmlGenerator.Infrastructure
                     contentToWrite += string.Format(templateConfigLogClear, _currentLogClearTime);
                 }
 
-                contentToWrite += templateConfigLog2;
+                contentToWrite += templateConfigLogEnd;
 
                 
                 // These three setters must have been called first; a null value throws and
@@ -314,9 +314,9 @@ namespace DC.XmlGenerator.Infrastructure
                     contentToWrite += string.Format(templateConfigSend3ACK, _currentSend3Ack);
                 }
 
-                contentToWrite += templateConfigDevice1;
+                contentToWrite += templateConfigDeviceStart;
                 // Port and baudrate are written for every connection type, not only COM.
-                contentToWrite += string.Format(templateConfigCOM, _currentConnectionsType);
+                contentToWrite += string.Format(templateConfigConnectionType, _currentConnectionsType);
                 contentToWrite += string.Format(templateConfigPortNumber, _currentPortNumber);
                 contentToWrite += string.Format(templateConfigPortBaudrate, _currentPortBaudrate);
 
@@ -355,17 +355,17 @@ namespace DC.XmlGenerator.Infrastructure
         private string ethernetName = "IP";
 
         private string templateConfigHeader = "<ROOT>\n";
-        private string templateConfigLog1 = "\t<LOG>\n";
+        private string templateConfigLogStart = "\t<LOG>\n";
         private string templateConfigLogType = "\t\t<TYPE>{0}</TYPE>\n";
         private string templateConfigLogPath = "\t\t<PATH>{0}</PATH>\n";
         private string templateConfigLogClear = "\t\t<CLEARTIME>{0}</CLEARTIME>\n";
-        private string templateConfigLog2 = "\t</LOG>\n";
+        private string templateConfigLogEnd = "\t</LOG>\n";
         private string templateConfigFreeRes = "\t<FREERESOURCE_AUTO>{0}</FREERESOURCE_AUTO>\n";
         private string templateConfigConfOper = "\t<CONFIRM_OPERATION>{0}</CONFIRM_OPERATION>\n";
         private string templateConfigSend3ACK = "\t<TRIPLEACK>{0}</TRIPLEACK>\n";
-        private string templateConfigDevice1 = "\t<DEVICES>\n\t\t<DEVICE>\n\t\t\t<TYPE>TERMINAL</TYPE>\n\t\t\t<CONNECTION>\n";
+        private string templateConfigDeviceStart = "\t<DEVICES>\n\t\t<DEVICE>\n\t\t\t<TYPE>TERMINAL</TYPE>\n\t\t\t<CONNECTION>\n";
 
-        private string templateConfigCOM = "\t\t\t\t<TYPE>{0}</TYPE>\n";
+        private string templateConfigConnectionType = "\t\t\t\t<TYPE>{0}</TYPE>\n";
         private string templateConfigPortNumber = "\t\t\t\t<PORT>{0}</PORT>\n";
         private string templateConfigPortBaudrate = "\t\t\t\t<BAUDRATE>{0}</BAUDRATE>\n";
         private string templateConfigEthernet = "\t\t\t\t<IPADDR>{0}:{1}</IPADDR>\n";

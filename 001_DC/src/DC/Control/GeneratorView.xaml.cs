@@ -153,7 +153,7 @@ namespace DC.Control
         /// <summary>
         /// Update configuration
         /// </summary>
-        private void UpdateConguration()
+        private void UpdateConfiguration()
         {
             var configuration = _configManager.Configuration;
 
@@ -525,7 +525,7 @@ namespace DC.Control
                 return;
             }
 
-            this.UpdateConguration();
+            this.UpdateConfiguration();
 
             if (_configManager.Save(_configFileName))
             {

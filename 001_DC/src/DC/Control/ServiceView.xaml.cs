@@ -136,7 +136,7 @@ namespace DC.Control
             return null;
         }
 
-        private void UpdateConguration()
+        private void UpdateConfiguration()
         {
             // The selected terminal index is also the position in _configs.
             // ComboboxGetSelectedIndex returns 0 for an empty combobox, which selects the shared
@@ -425,7 +425,7 @@ namespace DC.Control
                 return;
             }
 
-            UpdateConguration();
+            UpdateConfiguration();
 
             ServiceConfig currentConfig = _configs.ElementAt(ComboboxGetSelectedIndex(TerminalIDComboBox));
             string currentConfigFileName = _configFileName;

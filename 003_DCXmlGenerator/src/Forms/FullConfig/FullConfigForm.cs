@@ -124,7 +124,7 @@ namespace DC.XmlGenerator.Forms.FullConfig
 				}
 			}
 
-			// All checks run before UpdateConguration, so a rejected save leaves the loaded
+			// All checks run before UpdateConfiguration, so a rejected save leaves the loaded
 			// configuration untouched.
 			if(string.IsNullOrEmpty(GetCurrentLogClearTime(LogClearTimeTextBox.Text)))
 			{
@@ -132,7 +132,7 @@ namespace DC.XmlGenerator.Forms.FullConfig
 				return;
 			}
 
-			UpdateConguration();
+			UpdateConfiguration();
 
 			if (_configManager.Save(_configFileName))
 			{
@@ -214,7 +214,7 @@ namespace DC.XmlGenerator.Forms.FullConfig
 		/// <summary>
 		/// Update configuration from form
 		/// </summary>
-		private void UpdateConguration()
+		private void UpdateConfiguration()
 		{
 			var config = _configManager.Configuration;
 
@@ -292,7 +292,7 @@ namespace DC.XmlGenerator.Forms.FullConfig
 
 			var output = config.Output;
 			// Checked only when SSL is on with SSL3, which is the inverse of what
-			// UpdateConguration writes.
+			// UpdateConfiguration writes.
 			SslCheckBox.Checked = output.Ssl == SwitchState.ON && output.SslType == SslType.SSL3;
 		}
 

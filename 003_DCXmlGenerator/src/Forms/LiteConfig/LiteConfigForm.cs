@@ -67,7 +67,7 @@ namespace DC.XmlGenerator.Forms.LiteConfig
 
             // Runs only after both checks pass. If Save fails, the in-memory configuration keeps
             // these values and the window stays open.
-            UpdateConguration();
+            UpdateConfiguration();
             if (_configManager.Save(_configFileName))
             {
                 // Ends the whole application, not just this form.
@@ -124,7 +124,7 @@ namespace DC.XmlGenerator.Forms.LiteConfig
         /// <summary>
         /// Обновление конфигурации сщ данными с формы
         /// </summary>
-        private void UpdateConguration()
+        private void UpdateConfiguration()
         {
             // Only the first device is edited, so the configuration must hold at least one.
             var device = _configManager.Configuration.Devices[0];
