@@ -6,7 +6,7 @@ namespace EmailPlugIn.Enums
     public enum AttachmentFileType
     {
         /// <summary>
-        /// SetPlugin and UpdateConguration treat any value other than LOG as ZIP.
+        /// SetPlugin and UpdateConfiguration treat any value other than LOG as ZIP.
         /// </summary>
         LOG,
         ZIP

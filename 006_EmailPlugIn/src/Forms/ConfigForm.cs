@@ -99,7 +99,7 @@ namespace EmailPlugIn.Forms
         /// Writes control values into the object returned by GetConfig. An empty text box leaves
         /// the stored value unchanged, so a field cannot be cleared from this form.
         /// </summary>
-        private void UpdateConguration()
+        private void UpdateConfiguration()
         {
             if(emailPlugin != null)
             {
@@ -181,7 +181,7 @@ namespace EmailPlugIn.Forms
             {
                 // Pushes the current control values into the configuration before the test send,
                 // so the test uses unsaved edits.
-                UpdateConguration();
+                UpdateConfiguration();
 
                 // FileMode.Create truncates any existing DualConnector.log in the folder whose logs
                 // Execute mails and replaces it with the sample line.
@@ -227,7 +227,7 @@ namespace EmailPlugIn.Forms
         {
             if(emailPlugin != null)
             {
-                UpdateConguration();
+                UpdateConfiguration();
 
                 try
                 {
