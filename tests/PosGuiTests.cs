@@ -12,17 +12,17 @@ using Xunit;
 
 namespace DC.Tests
 {
-    /// <summary>PosGui as Program.Main starts it: Form1 on its own UI thread, Core listening on PosGui.xml's address.</summary>
+    /// <summary>PosGui as Program.Main starts it: TrayForm on its own UI thread, Core listening on PosGui.xml's address.</summary>
     public class PosGuiFixture : IDisposable
     {
-        public Form1 Form;
+        public TrayForm Form;
 
         public PosGuiFixture()
         {
             var ready = new ManualResetEventSlim();
             var ui = new Thread(() =>
             {
-                Form = new Form1();
+                Form = new TrayForm();
                 ready.Set();
                 Application.Run(Form);
             });

@@ -28,10 +28,10 @@ namespace RALNEZO.PosGui
         /// <summary>Set by a worker once its accept has returned.</summary>
         private readonly AutoResetEvent _accepted = new AutoResetEvent(false);
         private Parameters _cnf;
-        private Form1 _parentForm;
+        private TrayForm _parentForm;
         private DialogMessageBox _dlg;
 
-        public Core(Form1 parentform) : this()
+        public Core(TrayForm parentform) : this()
         {
             _parentForm = parentform;
         }
@@ -94,7 +94,7 @@ namespace RALNEZO.PosGui
                 listener.Start();
                 var workerThread = new Thread(Process);
                 workerThread.Start(listener);
-                _parentForm.ModifyIcon(Form1.Icons.Listen);
+                _parentForm.ModifyIcon(TrayForm.Icons.Listen);
             }
             catch (Exception e)
             {
@@ -126,7 +126,7 @@ namespace RALNEZO.PosGui
                 _accepted.Set();
             }
             MakeTransaction(client);
-            _parentForm.ModifyIcon(Form1.Icons.Listen);
+            _parentForm.ModifyIcon(TrayForm.Icons.Listen);
         }
 
         /// <summary>
@@ -446,7 +446,7 @@ namespace RALNEZO.PosGui
             {
                 case (int)MessageData.EType.Message:
                     {
-                        _parentForm.ModifyIcon(Form1.Icons.ShowMessage);
+                        _parentForm.ModifyIcon(TrayForm.Icons.ShowMessage);
                         // Message, info, print and close produce no extra data, so <adata> is
                         // cleared and left out of the reply.
                         strAddData = null;
@@ -454,19 +454,19 @@ namespace RALNEZO.PosGui
                     }
                 case (int)MessageData.EType.Info:
                     {
-                        _parentForm.ModifyIcon(Form1.Icons.ShowMessage);
+                        _parentForm.ModifyIcon(TrayForm.Icons.ShowMessage);
                         strAddData = null;
                         // The info box always yields 0, whatever the cashier does.
                         return ShowInfoBox(strData, timeoutSec);
                     }
                 case (int)MessageData.EType.List:
                     {
-                        _parentForm.ModifyIcon(Form1.Icons.ShowList);
+                        _parentForm.ModifyIcon(TrayForm.Icons.ShowList);
                         return ShowListBox(strData, ref strAddData, timeoutSec);
                     }
                 case (int)MessageData.EType.Edit:
                     {
-                        _parentForm.ModifyIcon(Form1.Icons.ShowEdit);
+                        _parentForm.ModifyIcon(TrayForm.Icons.ShowEdit);
                         return ShowEditBox(strData, ref strAddData, timeoutSec);
                     }
                 case (int)MessageData.EType.Print:
@@ -476,7 +476,7 @@ namespace RALNEZO.PosGui
                     }
                 case (int)MessageData.EType.Close:
                     {
-                        _parentForm.ModifyIcon(Form1.Icons.ShowMessage);
+                        _parentForm.ModifyIcon(TrayForm.Icons.ShowMessage);
                         strAddData = null;
                         return CloseBox();
                     }

@@ -27,7 +27,7 @@ namespace RALNEZO.PosGui
             {
                 Application.EnableVisualStyles();
                 Application.SetCompatibleTextRenderingDefault(false);
-                Application.Run(new Form1());
+                Application.Run(new TrayForm());
             }
             finally
             {

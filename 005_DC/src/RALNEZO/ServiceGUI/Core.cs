@@ -47,14 +47,14 @@ namespace RALNEZO.ServiceGUI
         private volatile bool _needStops;
         private Parameters _cnf;
 
-        private readonly Form1 _parentForm;
+        private readonly TrayForm _parentForm;
         private readonly DialogMessageBox _dlg;
 
         /// <summary>
         /// Init, Run and the message handlers all call the form, so use this constructor; the
         /// parameterless one leaves _parentForm null.
         /// </summary>
-        public Core(Form1 parentform)
+        public Core(TrayForm parentform)
         : this()
         {
             _parentForm = parentform;
@@ -145,7 +145,7 @@ namespace RALNEZO.ServiceGUI
 
 
                 // изменяем значёк, анимируем
-                _parentForm.ModifyIcon(Form1.Icons.Listen);
+                _parentForm.ModifyIcon(TrayForm.Icons.Listen);
 
             }
             catch (Exception e)
@@ -183,7 +183,7 @@ namespace RALNEZO.ServiceGUI
                             // checked again until the user answers or the countdown ends.
                             MakeTransaction(client);
                             //изменяем статично значёк
-                            _parentForm.ModifyIcon(Form1.Icons.Listen);
+                            _parentForm.ModifyIcon(TrayForm.Icons.Listen);
                         }
                         else
                         {
@@ -469,25 +469,25 @@ namespace RALNEZO.ServiceGUI
             {
                 case (int)MessageData.EType.Info:
                     // меняем  значёк
-                    _parentForm.ModifyIcon(Form1.Icons.ShowMessage);
+                    _parentForm.ModifyIcon(TrayForm.Icons.ShowMessage);
                     // Info, Message and Print reply without <adata>, whatever the request carried.
                     strAddData = null;
                     return ShowInfoBox(strData, timeoutSec);
 
                 case (int)MessageData.EType.Message:
                     // меняем  значёк
-                    _parentForm.ModifyIcon(Form1.Icons.ShowMessage);
+                    _parentForm.ModifyIcon(TrayForm.Icons.ShowMessage);
                     strAddData = null;
                     return (int)ShowMessageBox(strData, timeoutSec);
 
                 case (int)MessageData.EType.List:
                     // меняем  значёк
-                    _parentForm.ModifyIcon(Form1.Icons.ShowList);
+                    _parentForm.ModifyIcon(TrayForm.Icons.ShowList);
                     return (int)ShowListBox(strData, ref strAddData, timeoutSec);
 
                 case (int)MessageData.EType.Edit:
                     // меняем  значёк
-                    _parentForm.ModifyIcon(Form1.Icons.ShowEdit);
+                    _parentForm.ModifyIcon(TrayForm.Icons.ShowEdit);
                     return (int)ShowEditBox(strData, ref strAddData, timeoutSec);
 
                 case (int)MessageData.EType.Print:

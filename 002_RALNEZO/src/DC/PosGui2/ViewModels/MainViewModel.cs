@@ -14,7 +14,7 @@ namespace DC.PosGui2.ViewModels
 {
     /// <summary>
     /// Model of the hidden main window: the tray icon and its menu, the saved dialog position and
-    /// the Core that serves the requests (as Form1 does for PosGui).
+    /// the Core that serves the requests (as TrayForm does for PosGui).
     /// </summary>
     public class MainViewModel : VisibleModel
     {

@@ -1,6 +1,6 @@
 namespace RALNEZO.PosGui
 {
-    partial class Form1
+    partial class TrayForm
     {
         private System.ComponentModel.IContainer components = null;
 
@@ -52,19 +52,19 @@ namespace RALNEZO.PosGui
             this.toolStripMenuItem1.Size = new System.Drawing.Size(108, 22);
             this.toolStripMenuItem1.Text = "Выход";
             // 
-            // Form1
+            // TrayForm
             // 
             this.AutoScaleDimensions = new System.Drawing.SizeF(6F, 13F);
             this.AutoScaleMode = System.Windows.Forms.AutoScaleMode.Font;
             this.ClientSize = new System.Drawing.Size(134, 0);
             this.MinimizeBox = false;
-            this.Name = "Form1";
+            this.Name = "TrayForm";
             this.Opacity = 0.4D;
             this.ShowIcon = false;
             this.ShowInTaskbar = false;
             this.Text = "GUI";
-            this.Activated += new System.EventHandler(this.Form1Activated);
-            this.FormClosing += new System.Windows.Forms.FormClosingEventHandler(this.Form1FormClosing);
+            this.Activated += new System.EventHandler(this.TrayFormActivated);
+            this.FormClosing += new System.Windows.Forms.FormClosingEventHandler(this.TrayFormFormClosing);
             this.contextMenuStrip1.ResumeLayout(false);
             this.ResumeLayout(false);
 

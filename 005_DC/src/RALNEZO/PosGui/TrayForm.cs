@@ -7,7 +7,7 @@ using System.Windows.Forms;
 
 namespace RALNEZO.PosGui
 {
-    public partial class Form1 : Form
+    public partial class TrayForm : Form
     {
         /// <summary>
         /// Иконки пиктограммы в TrayIcon
@@ -57,7 +57,7 @@ namespace RALNEZO.PosGui
         }
 
         #region Form behavior methods
-        public Form1()
+        public TrayForm()
         {
             // The form is never shown; it only hosts the tray icon and its menu.
             Visible = false;
@@ -137,7 +137,7 @@ namespace RALNEZO.PosGui
             }
         }
 
-        private void Form1FormClosing(object sender, FormClosingEventArgs e)
+        private void TrayFormFormClosing(object sender, FormClosingEventArgs e)
         {
             if (_coreproc != null)
             {
@@ -181,7 +181,7 @@ namespace RALNEZO.PosGui
             }
         }
 
-        private void Form1Activated(object sender, EventArgs e)
+        private void TrayFormActivated(object sender, EventArgs e)
         {
             // Hides the form again whenever something activates it.
             Visible = false;
