@@ -19,38 +19,38 @@ namespace RALNEZO.PosGui
         {
             this.components = new System.ComponentModel.Container();
             this.notifyIcon = new System.Windows.Forms.NotifyIcon(this.components);
-            this.contextMenuStrip1 = new System.Windows.Forms.ContextMenuStrip(this.components);
-            this.toolStripMenuItem0 = new System.Windows.Forms.ToolStripMenuItem();
-            this.toolStripMenuItem1 = new System.Windows.Forms.ToolStripMenuItem();
-            this.contextMenuStrip1.SuspendLayout();
+            this.trayMenu = new System.Windows.Forms.ContextMenuStrip(this.components);
+            this.dcControlMenuItem = new System.Windows.Forms.ToolStripMenuItem();
+            this.exitMenuItem = new System.Windows.Forms.ToolStripMenuItem();
+            this.trayMenu.SuspendLayout();
             this.SuspendLayout();
             // 
             // notifyIcon
             // 
-            this.notifyIcon.ContextMenuStrip = this.contextMenuStrip1;
+            this.notifyIcon.ContextMenuStrip = this.trayMenu;
             this.notifyIcon.Text = "TrayIcon";
             this.notifyIcon.Visible = true;
             // 
-            // contextMenuStrip1
+            // trayMenu
             // 
-            this.contextMenuStrip1.Items.AddRange(new System.Windows.Forms.ToolStripItem[] {
-            this.toolStripMenuItem0,
-            this.toolStripMenuItem1});
-            this.contextMenuStrip1.Name = "contextMenuStrip1";
-            this.contextMenuStrip1.Size = new System.Drawing.Size(109, 26);
-            this.contextMenuStrip1.ItemClicked += new System.Windows.Forms.ToolStripItemClickedEventHandler(this.ContextMenuStrip1ItemClicked);
+            this.trayMenu.Items.AddRange(new System.Windows.Forms.ToolStripItem[] {
+            this.dcControlMenuItem,
+            this.exitMenuItem});
+            this.trayMenu.Name = "trayMenu";
+            this.trayMenu.Size = new System.Drawing.Size(109, 26);
+            this.trayMenu.ItemClicked += new System.Windows.Forms.ToolStripItemClickedEventHandler(this.TrayMenuItemClicked);
             // 
-            // toolStripMenuItem0
+            // dcControlMenuItem
             // 
-            this.toolStripMenuItem0.Name = "toolStripMenuItem0";
-            this.toolStripMenuItem0.Size = new System.Drawing.Size(108, 22);
-            this.toolStripMenuItem0.Text = "DC Control";
+            this.dcControlMenuItem.Name = "dcControlMenuItem";
+            this.dcControlMenuItem.Size = new System.Drawing.Size(108, 22);
+            this.dcControlMenuItem.Text = "DC Control";
             // 
-            // toolStripMenuItem1
+            // exitMenuItem
             // 
-            this.toolStripMenuItem1.Name = "toolStripMenuItem1";
-            this.toolStripMenuItem1.Size = new System.Drawing.Size(108, 22);
-            this.toolStripMenuItem1.Text = "Выход";
+            this.exitMenuItem.Name = "exitMenuItem";
+            this.exitMenuItem.Size = new System.Drawing.Size(108, 22);
+            this.exitMenuItem.Text = "Выход";
             // 
             // TrayForm
             // 
@@ -65,7 +65,7 @@ namespace RALNEZO.PosGui
             this.Text = "GUI";
             this.Activated += new System.EventHandler(this.TrayFormActivated);
             this.FormClosing += new System.Windows.Forms.FormClosingEventHandler(this.TrayFormFormClosing);
-            this.contextMenuStrip1.ResumeLayout(false);
+            this.trayMenu.ResumeLayout(false);
             this.ResumeLayout(false);
 
         }
@@ -73,8 +73,8 @@ namespace RALNEZO.PosGui
         #endregion
 
         private System.Windows.Forms.NotifyIcon notifyIcon;
-        private System.Windows.Forms.ContextMenuStrip contextMenuStrip1;
-        private System.Windows.Forms.ToolStripMenuItem toolStripMenuItem1;
-        private System.Windows.Forms.ToolStripMenuItem toolStripMenuItem0;
+        private System.Windows.Forms.ContextMenuStrip trayMenu;
+        private System.Windows.Forms.ToolStripMenuItem exitMenuItem;
+        private System.Windows.Forms.ToolStripMenuItem dcControlMenuItem;
     }
 }

@@ -150,16 +150,16 @@ namespace RALNEZO.PosGui
             }
         }
         #endregion
-        private void ContextMenuStrip1ItemClicked(object sender, ToolStripItemClickedEventArgs e)
+        private void TrayMenuItemClicked(object sender, ToolStripItemClickedEventArgs e)
         {
-            if (e.ClickedItem.Equals(toolStripMenuItem0))
+            if (e.ClickedItem.Equals(dcControlMenuItem))
             { // running console service 
                 ProcessStartInfo oInfo = new ProcessStartInfo();
                 oInfo.CreateNoWindow = false;
                 oInfo.UseShellExecute = false;
                 // The executable name comes from the menu text, so "DC Control" starts "DC
                 // Control.exe".
-                oInfo.FileName = toolStripMenuItem0.Text + ".exe";
+                oInfo.FileName = dcControlMenuItem.Text + ".exe";
                 oInfo.WindowStyle = ProcessWindowStyle.Normal;
                 oInfo.WorkingDirectory
                     = GetInstallFolder();
@@ -175,7 +175,7 @@ namespace RALNEZO.PosGui
                     Trace.TraceError("Error {0} Init core process", ex.ToString());
                 }
             }
-            else if (e.ClickedItem.Equals(toolStripMenuItem1))
+            else if (e.ClickedItem.Equals(exitMenuItem))
             { // Выход
                 Close();
             }
