@@ -151,10 +151,10 @@ namespace EmailPlugIn
         /// </summary>
         public void Execute()
         {
-            string tempDictName = GetTemporaryDirectory();
+            string tempDirName = GetTemporaryDirectory();
             // Name carries minutes, for example DualConnector202401311530.zip style
             // "yyyyMMddHHmm"; it lives in the unique temp folder, so equal names do not collide.
-            string zipFileName = Path.Combine(tempDictName, "DualConnector" + DateTime.Now.ToString("yyyyMMddHHmm") + ".zip");
+            string zipFileName = Path.Combine(tempDirName, "DualConnector" + DateTime.Now.ToString("yyyyMMddHHmm") + ".zip");
 
             try
             {
@@ -163,9 +163,9 @@ namespace EmailPlugIn
                 // below.
                 CheckConfig();
 
-                bool message_sended = false;  
+                bool messageSent = false;  
                 // False once a log could not be attached; such logs are not cleared.
-                bool all_attached = true;
+                bool allAttached = true;
 
                 using (MailMessage mail = new MailMessage())
                 {
@@ -180,7 +180,7 @@ namespace EmailPlugIn
                     // от кого
                     mail.From = from;
 
-                    bool add_attach = false; 
+                    bool hasAttachment = false; 
 
                     // тема письма
                     mail.Subject = _configManager.Configuration.Subject;
@@ -206,11 +206,11 @@ namespace EmailPlugIn
                         {
                             // Set before the copy, so a file whose copy fails still counts and the
                             // mail may be sent with fewer attachments; the logs are then kept.
-                            add_attach = true; 
+                            hasAttachment = true; 
                             try
                             {
                                 // Экземпляр вложения
-                                string fname = Path.Combine(tempDictName, Path.GetFileName(fileName));
+                                string fname = Path.Combine(tempDirName, Path.GetFileName(fileName));
 
                                 // Attaching a copy, not the live log, keeps the logger free to
                                 // write while the mail holds the file open.
@@ -221,7 +221,7 @@ namespace EmailPlugIn
                                 mail.Attachments.Add(data);
 
                             }
-                            catch { all_attached = false; }; 
+                            catch { allAttached = false; }; 
                         }
                     }
                     else
@@ -233,7 +233,7 @@ namespace EmailPlugIn
                         // deleting the zip, so existence tells whether there is something to send.
                         if (File.Exists(zipFileName))
                         {
-                            add_attach = true; 
+                            hasAttachment = true; 
                             // Экземпляр вложения
                             data = new Attachment(zipFileName);
                             // прикрепляем        
@@ -241,9 +241,9 @@ namespace EmailPlugIn
                         }
                     }
 
-                    // Without an attachment no mail is sent and message_sended stays false, so
+                    // Without an attachment no mail is sent and messageSent stays false, so
                     // logs are never cleared on an empty run.
-                    if (add_attach)
+                    if (hasAttachment)
                     {
                         SmtpClient smtp = new SmtpClient(_configManager.Configuration.SMTPServer, _configManager.Configuration.SMTPPort);
                         smtp.Credentials = new NetworkCredential(_configManager.Configuration.UserName, _configManager.Configuration.UserPassword);
@@ -252,7 +252,7 @@ namespace EmailPlugIn
 
                         smtp.Send(mail);
 
-                        message_sended = true; 
+                        messageSent = true; 
                     }
 
                 }
@@ -262,7 +262,7 @@ namespace EmailPlugIn
                 // mailing fails.
                 if (_configManager.Configuration.ClearLog == EmailPlugIn.Enums.SwitchState.ON)
                 {
-                    if (_context.LogHelper != null && message_sended && all_attached)
+                    if (_context.LogHelper != null && messageSent && allAttached)
                     {
                         _context.LogHelper.ClearLogs();
                     }
@@ -285,7 +285,7 @@ namespace EmailPlugIn
                 {
                     File.Delete(zipFileName);
                 }
-                Directory.Delete(tempDictName, true);
+                Directory.Delete(tempDirName, true);
             }
 
 
@@ -297,7 +297,7 @@ namespace EmailPlugIn
         /// </summary>
         private static void CompressFile(string outPathName, string folderName)
         {
-            bool remove_zip = true;
+            bool removeZip = true;
             using (FileStream zipFile = new FileStream(outPathName, FileMode.Create, FileAccess.ReadWrite, FileShare.Read))
             {
                 try
@@ -320,7 +320,7 @@ namespace EmailPlugIn
                             {
                                 try
                                 {
-                                    using (FileStream ReadStream = File.Open(fileName, FileMode.Open, FileAccess.Read))
+                                    using (FileStream readStream = File.Open(fileName, FileMode.Open, FileAccess.Read))
                                     {
                                         ICSharpCode.SharpZipLib.Zip.ZipEntry entry = new ICSharpCode.SharpZipLib.Zip.ZipEntry(Path.GetFileName(fileName));
                                         // Entry time is the packing time, not the file's write
@@ -336,8 +336,8 @@ namespace EmailPlugIn
                                             // Cleared on the first read of any entry, so an
                                             // archive with at least one entry, even an empty file,
                                             // is kept.
-                                            remove_zip = false; 
-                                            sizeRead = ReadStream.Read(buffer, 0, (int)Math.Min(buffer.Length, entry.Size - ReadStream.Position));
+                                            removeZip = false; 
+                                            sizeRead = readStream.Read(buffer, 0, (int)Math.Min(buffer.Length, entry.Size - readStream.Position));
                                             // The final Write has sizeRead 0, which adds nothing.
                                             s.Write(buffer, 0, sizeRead);
 
@@ -351,7 +351,7 @@ namespace EmailPlugIn
                                     // in place.
                                     string fname = Path.Combine(Path.GetTempPath(), Path.GetFileName(fileName));
                                     File.Copy(fileName, fname, true);
-                                    using (FileStream ReadStream = File.OpenRead(fname))
+                                    using (FileStream readStream = File.OpenRead(fname))
                                     {
                                         ICSharpCode.SharpZipLib.Zip.ZipEntry entry = new ICSharpCode.SharpZipLib.Zip.ZipEntry(Path.GetFileName(fileName));
                                         entry.DateTime = DateTime.Now;
@@ -360,8 +360,8 @@ namespace EmailPlugIn
                                         int sizeRead;
                                         do
                                         {
-                                            remove_zip = false; 
-                                            sizeRead = ReadStream.Read(buffer, 0, buffer.Length);
+                                            removeZip = false; 
+                                            sizeRead = readStream.Read(buffer, 0, buffer.Length);
                                             s.Write(buffer, 0, sizeRead);
 
                                         } while (sizeRead > 0);
@@ -387,12 +387,12 @@ namespace EmailPlugIn
                 }
                 catch (Exception)
                 {
-                    remove_zip = true;
+                    removeZip = true;
                     throw;
                 }
                 finally
                 {
-                    if (remove_zip)
+                    if (removeZip)
                     {
                         File.Delete(outPathName);
                     }
