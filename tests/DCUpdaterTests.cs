@@ -90,7 +90,7 @@ namespace DC.Tests
             Assert.True(new ServiceConfig().Save(@"Service\config\Connector.xml"));
             var model = new UploadLogsViewModel();
             model.UploadLog();
-            Assert.Equal("Логи успешно выгружены", model.StateLabel2);
+            Assert.Equal("Логи успешно выгружены", model.StateLabel);
 
             var folder = Path.Combine(Remote, "Shop", MainWindowModel.Configuration.OrgGUID, DateTime.Now.ToString("yyyy.MM.dd"));
             var zip = Directory.GetFiles(folder).Single();
@@ -106,7 +106,7 @@ namespace DC.Tests
             MainWindowModel.Configuration.LogConfig.Password = "wrong";
             var model = new UploadLogsViewModel();
             model.UploadLog();
-            Assert.Equal("Ошибка выгрузки логов", model.StateLabel2);
+            Assert.Equal("Ошибка выгрузки логов", model.StateLabel);
             Assert.Contains("Permission denied", _messages.Single());
             Assert.False(Directory.Exists(Remote));
         }
@@ -117,8 +117,8 @@ namespace DC.Tests
             MainWindowModel.Configuration.LogConfig.ServerPath = "/forbidden";
             var model = new UploadLogsViewModel();
             model.UploadLog();
-            Assert.Equal("Ошибка выгрузки логов. Не удалось создать папку на сервере", model.StateLabel2);
-            Assert.Equal(new[] { model.StateLabel2 }, _messages);
+            Assert.Equal("Ошибка выгрузки логов. Не удалось создать папку на сервере", model.StateLabel);
+            Assert.Equal(new[] { model.StateLabel }, _messages);
         }
 
         /// <summary>Offers a package that leaves the file package + ".ran" in the install folder when it runs.</summary>

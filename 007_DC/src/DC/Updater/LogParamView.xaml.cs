@@ -18,7 +18,7 @@ namespace DC.Updater
         /// <summary>
         /// Closes without saving here; edited values stay in the view model.
         /// </summary>
-        private void button_Click(object sender, RoutedEventArgs e)
+        private void CloseButton_Click(object sender, RoutedEventArgs e)
         {
             Close();
         }
@@ -27,7 +27,7 @@ namespace DC.Updater
         /// Only OK changes Path; a cancelled dialog keeps the previous value. The WinForms dialog
         /// is disposed after use.
         /// </summary>
-        private void button1_Click(object sender, RoutedEventArgs e)
+        private void BrowseButton_Click(object sender, RoutedEventArgs e)
         {
             using (var fd = new System.Windows.Forms.FolderBrowserDialog())
             {

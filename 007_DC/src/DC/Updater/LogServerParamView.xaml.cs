@@ -19,7 +19,7 @@ namespace DC.Updater
             DataContext = _model = new LogServerParamModel();
         }
 
-        private void button_Click(object sender, RoutedEventArgs e)
+        private void CloseButton_Click(object sender, RoutedEventArgs e)
         {
             Close();
         }
@@ -28,7 +28,7 @@ namespace DC.Updater
         /// Shared by button1 and button2. The name "button1" picks SSLClientPath and any other
         /// button picks SSLKeyPath, so renaming button1 in XAML changes which path is edited.
         /// </summary>
-        private void button1_Click(object sender, RoutedEventArgs e)
+        private void BrowseButton_Click(object sender, RoutedEventArgs e)
         {
             if (sender is Button)
             {

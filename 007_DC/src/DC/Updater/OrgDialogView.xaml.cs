@@ -38,7 +38,7 @@ namespace DC.Updater
         /// <summary>
         /// Закрытие окна
         /// </summary>
-        private void button_Click(object sender, RoutedEventArgs e)
+        private void OkButton_Click(object sender, RoutedEventArgs e)
         {
             Close();
         }

@@ -54,7 +54,7 @@ namespace DC.Updater
             progressBar1.Value = e.ProgressPercentage;
         }
 
-        private void button_Click_1(object sender, RoutedEventArgs e)
+        private void CancelButton_Click(object sender, RoutedEventArgs e)
         {
             progressBarModel.Cancel = true;
             Close();

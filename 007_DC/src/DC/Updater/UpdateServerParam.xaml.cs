@@ -19,7 +19,7 @@ namespace DC.Updater
         /// <summary>
         /// Only closes the window; this handler saves nothing.
         /// </summary>
-        private void button_Click(object sender, RoutedEventArgs e)
+        private void CloseButton_Click(object sender, RoutedEventArgs e)
         {
             Close();
         }

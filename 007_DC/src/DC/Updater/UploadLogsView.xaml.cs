@@ -22,7 +22,7 @@ namespace DC.Updater
 		/// <summary>
 		/// Обработчик события нажатия на кнопку "Сервер"
 		/// </summary>
-		private void button_Click(object sender, RoutedEventArgs e)
+		private void ServerButton_Click(object sender, RoutedEventArgs e)
 		{
 			// Allows only one log server window at a time; further clicks are ignored.
 			if(Application.Current.Windows
@@ -37,7 +37,7 @@ namespace DC.Updater
 		/// <summary>
 		/// Обработчик события нажатия на кнопку "Настройка"
 		/// </summary>
-		private void button2_Click(object sender, RoutedEventArgs e)
+		private void SettingsButton_Click(object sender, RoutedEventArgs e)
 		{
 			if(Application.Current.Windows
 				.OfType<LogParamView>()
@@ -51,7 +51,7 @@ namespace DC.Updater
 		/// <summary>
 		/// Обработчик события нажатия на кнопку "Выгрузить"
 		/// </summary>
-		private void button1_Click(object sender, RoutedEventArgs e)
+		private void UploadButton_Click(object sender, RoutedEventArgs e)
 		{
 			// Only FileNotFoundException is handled here. Any other exception from UploadLog
 			// leaves the handler.

@@ -68,22 +68,22 @@ namespace DC.Updater.ViewModels
                 return MainWindowModel.Configuration.OrgGUID;
             }
         }
-        private string _label2;
+        private string _stateLabel;
 
         /// <summary>
         /// Notifies only on a real change.
         /// </summary>
-        public string StateLabel2 {
+        public string StateLabel {
             get
             {
-                return _label2;
+                return _stateLabel;
             }
             set
             {
-                if (value != _label2)
+                if (value != _stateLabel)
                 {
-                    _label2 = value;
-                    OnPropertyChanged("StateLabel2");
+                    _stateLabel = value;
+                    OnPropertyChanged("StateLabel");
                 }
             }
         }
@@ -217,15 +217,15 @@ namespace DC.Updater.ViewModels
                                             // This is set only when UploadFile returns without
                                             // throwing, and deletion depends on it.
                                             uploaded = true;
-                                            StateLabel2 = "Логи успешно выгружены";
-                                            LogHelper.GetTrace.TraceInformation(StateLabel2);
+                                            StateLabel = "Логи успешно выгружены";
+                                            LogHelper.GetTrace.TraceInformation(StateLabel);
                                         }
                                     }
                                     else
                                     {
-                                        StateLabel2 = "Ошибка выгрузки логов. Не удалось создать папку на сервере";
-                                        LogHelper.GetTrace.TraceError(StateLabel2);
-                                        MessageBoxShow(StateLabel2, "DC Updater");
+                                        StateLabel = "Ошибка выгрузки логов. Не удалось создать папку на сервере";
+                                        LogHelper.GetTrace.TraceError(StateLabel);
+                                        MessageBoxShow(StateLabel, "DC Updater");
                                     }
                                     client.Disconnect();
                                 }
@@ -257,36 +257,36 @@ namespace DC.Updater.ViewModels
                             }
                             else
                             {
-                                StateLabel2 = "Ошибка выгрузки логов. Ошибка в поле Password";
-                                LogHelper.GetTrace.TraceError(StateLabel2);
-                                MessageBoxShow(StateLabel2, "DC Updater");
+                                StateLabel = "Ошибка выгрузки логов. Ошибка в поле Password";
+                                LogHelper.GetTrace.TraceError(StateLabel);
+                                MessageBoxShow(StateLabel, "DC Updater");
                             }
                         }
                         else
                         {
-                            StateLabel2 = "Ошибка выгрузки логов. Ошибка в поле UserName";
-                            LogHelper.GetTrace.TraceError(StateLabel2);
-                            MessageBoxShow(StateLabel2, "DC Updater");
+                            StateLabel = "Ошибка выгрузки логов. Ошибка в поле UserName";
+                            LogHelper.GetTrace.TraceError(StateLabel);
+                            MessageBoxShow(StateLabel, "DC Updater");
                         }
                     }
                     else
                     {
-                        StateLabel2 = "Ошибка выгрузки логов. Ошибка в поле Address";
-                        LogHelper.GetTrace.TraceError(StateLabel2);
-                        MessageBoxShow(StateLabel2, "DC Updater");
+                        StateLabel = "Ошибка выгрузки логов. Ошибка в поле Address";
+                        LogHelper.GetTrace.TraceError(StateLabel);
+                        MessageBoxShow(StateLabel, "DC Updater");
                     }
                 }
                 catch (InvalidOperationException ex)
                 {
-                    StateLabel2 = "Ошибка выгрузки логов";
-                    LogHelper.GetTrace.TraceError(StateLabel2);
+                    StateLabel = "Ошибка выгрузки логов";
+                    LogHelper.GetTrace.TraceError(StateLabel);
                     LogHelper.GetTrace.TraceError(ex.Message);
                     MessageBoxShow(ex.Message, "DC Updater");
                 }
                 catch (SocketException ex)
                 {
-                    StateLabel2 = "Ошибка выгрузки логов";
-                    LogHelper.GetTrace.TraceError(StateLabel2);
+                    StateLabel = "Ошибка выгрузки логов";
+                    LogHelper.GetTrace.TraceError(StateLabel);
 
                     // On HostNotFound the configured address is appended so the user sees which
                     // host failed.
@@ -296,8 +296,8 @@ namespace DC.Updater.ViewModels
                 }
                 catch (Exception ex)
                 {
-                    StateLabel2 = "Ошибка выгрузки логов";
-                    LogHelper.GetTrace.TraceError(StateLabel2);
+                    StateLabel = "Ошибка выгрузки логов";
+                    LogHelper.GetTrace.TraceError(StateLabel);
                     LogHelper.GetTrace.TraceError(ex.Message);
                     MessageBoxShow(ex.Message, "DC Updater");
                 }
@@ -309,8 +309,8 @@ namespace DC.Updater.ViewModels
             }
             catch (Exception ex)
             {
-                StateLabel2 = "Ошибка выгрузки логов";
-                LogHelper.GetTrace.TraceError(StateLabel2);
+                StateLabel = "Ошибка выгрузки логов";
+                LogHelper.GetTrace.TraceError(StateLabel);
                 LogHelper.GetTrace.TraceError(ex.Message);
                 MessageBoxShow(ex.Message, "DC Updater");
             }
