@@ -33,7 +33,7 @@ namespace WpfCommonInstaller.Infrastructure
         {
             get
             {
-                return (object)GetValue(SelectedDataItemProperty);
+                return GetValue(SelectedDataItemProperty);
             }
             // Setting this from a binding does not change the tree's selection. Values flow only
             // from the tree outward.

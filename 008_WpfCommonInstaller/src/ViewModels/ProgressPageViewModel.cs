@@ -104,14 +104,14 @@ namespace WpfCommonInstaller.ViewModels
             Shell.Bootstrapper.ApplyBegin -= OnBootstrapperApplyBegin;
 
             // A user cancel takes precedence over the status. Otherwise a non-negative HRESULT
-            // counts as success, the same rule as Hresult.Succeeded.
+            // counts as success.
             if (IsCancelled)
             {
                 Shell.Bootstrapper.ActionResult = ActionResult.UserExit;
             }
             else
             {
-                Shell.Bootstrapper.ActionResult = e.Status >= 0 ? ActionResult.Success : ActionResult.Failure;
+                Shell.Bootstrapper.ActionResult = Hresult.Succeeded(e.Status) ? ActionResult.Success : ActionResult.Failure;
             }
 
             // Uninstall removes the per-user key of every listed package, installed or not.
