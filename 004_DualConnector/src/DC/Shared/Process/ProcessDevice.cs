@@ -694,97 +694,97 @@ namespace DC.Shared.Process
                             break;
                         // Fill normal values
                         case ESAField.SAF_02_NOT_USED:
-                            response.SetField(2, value);
+                            response.SetField((int)ESAField.SAF_02_NOT_USED, value);
                             break;
                         case ESAField.SAF_03_NOT_USED:
-                            response.SetField(3, value);
+                            response.SetField((int)ESAField.SAF_03_NOT_USED, value);
                             break;
                         case ESAField.SAF_SETTL_CURRENCY_CODE:
-                            response.SetField(5, value);
+                            response.SetField((int)ESAField.SAF_SETTL_CURRENCY_CODE, value);
                             break;
                         case ESAField.SAF_SETTL_DATE_TIME:
-                            response.SetField(7, value);
+                            response.SetField((int)ESAField.SAF_SETTL_DATE_TIME, value);
                             break;
                         case ESAField.SAF_20_NOT_USED:
-                            response.SetField(20, value);
+                            response.SetField((int)ESAField.SAF_20_NOT_USED, value);
                             break;
                         case ESAField.SAF_22_NOT_USED:
-                            response.SetField(22, value);
+                            response.SetField((int)ESAField.SAF_22_NOT_USED, value);
                             break;
                         case ESAField.SAF_HOST_TERMINAL_ID:
-                            response.SetField(24, value);
+                            response.SetField((int)ESAField.SAF_HOST_TERMINAL_ID, value);
                             break;
                         case ESAField.SAF_BATCH:
-                            response.SetField(33, value);
+                            response.SetField((int)ESAField.SAF_BATCH, value);
                             break;
                         case ESAField.SAF_35_NOT_USED:
-                            response.SetField(35, value);
+                            response.SetField((int)ESAField.SAF_35_NOT_USED, value);
                             break;
                         case ESAField.SAF_HOST_ID:
-                            response.SetField(37, value);
+                            response.SetField((int)ESAField.SAF_HOST_ID, value);
                             break;
                         case ESAField.SAF_38_NOT_USED:
-                            response.SetField(38, value);
+                            response.SetField((int)ESAField.SAF_38_NOT_USED, value);
                             break;
                         case ESAField.SAF_TRACK1_DATA:
-                            response.SetField(44, value);
+                            response.SetField((int)ESAField.SAF_TRACK1_DATA, value);
                             break;
                         case ESAField.SAF_45_NOT_USED:
-                            response.SetField(45, value);
+                            response.SetField((int)ESAField.SAF_45_NOT_USED, value);
                             break;
                         case ESAField.SAF_CVV2_DATA:
                             response.CVV2 = value;
                             break;
                         case ESAField.SAF_CRYPT_ALG:
-                            response.SetField(48, value);
+                            response.SetField((int)ESAField.SAF_CRYPT_ALG, value);
                             break;
                         case ESAField.SAF_CARD_SEQ_NUMBER:
-                            response.SetField(55, value);
+                            response.SetField((int)ESAField.SAF_CARD_SEQ_NUMBER, value);
                             break;
                         case ESAField.SAF_58_NOT_USED:
-                            response.SetField(58, value);
+                            response.SetField((int)ESAField.SAF_58_NOT_USED, value);
                             break;
                         case ESAField.SAF_CRYPT_DATA:
-                            response.SetField(59, value);
+                            response.SetField((int)ESAField.SAF_CRYPT_DATA, value);
                             break;
                         case ESAField.SAF_FILE_NAME:
                             response.FileName = value;
                             break;
                         case ESAField.SAF_FILE_ID:
-                            response.SetField(61, value);
+                            response.SetField((int)ESAField.SAF_FILE_ID, value);
                             break;
                         case ESAField.SAF_DEVICE_TYPE:
-                            response.SetField(62, value);
+                            response.SetField((int)ESAField.SAF_DEVICE_TYPE, value);
                             break;
                         case ESAField.SAF_CMD_MODE3:
-                            response.SetField(66, value);
+                            response.SetField((int)ESAField.SAF_CMD_MODE3, value);
                             break;
                         case ESAField.SAF_DATA_LENGTH:
-                            response.SetField(68, value);
+                            response.SetField((int)ESAField.SAF_DATA_LENGTH, value);
                             break;
                         case ESAField.SAF_DATA_MD5:
-                            response.SetField(69, value);
+                            response.SetField((int)ESAField.SAF_DATA_MD5, value);
                             break;
                         case ESAField.SAF_RANDOM:
-                            response.SetField(72, value);
+                            response.SetField((int)ESAField.SAF_RANDOM, value);
                             break;
                         case ESAField.SAF_DATA_TYPE:
-                            response.SetField(73, value);
+                            response.SetField((int)ESAField.SAF_DATA_TYPE, value);
                             break;
                         case ESAField.SAF_FILE_DATE_TIME:
-                            response.SetField(74, value);
+                            response.SetField((int)ESAField.SAF_FILE_DATE_TIME, value);
                             break;
                         case ESAField.SAF_MKEY_ID:
-                            response.SetField(75, value);
+                            response.SetField((int)ESAField.SAF_MKEY_ID, value);
                             break;
                         case ESAField.SAF_EMV_FLAG:
-                            response.SetField(78, value);
+                            response.SetField((int)ESAField.SAF_EMV_FLAG, value);
                             break;
                         case ESAField.SAF_DEVICE_PHIS_NUMBER:
-                            response.SetField(84, value);
+                            response.SetField((int)ESAField.SAF_DEVICE_PHIS_NUMBER, value);
                             break;
                         case ESAField.SAF_LOG_FILE_CMD:
-                            response.SetField(85, value);
+                            response.SetField((int)ESAField.SAF_LOG_FILE_CMD, value);
                             break;
                         case ESAField.SAF_RESULT_FILE:
                             response.ResultFile = value;
@@ -793,7 +793,7 @@ namespace DC.Shared.Process
                             response.ReportFile = value;
                             break;
                         case ESAField.SAF_PULSAR_TAGS:
-                            response.SetField(91, value);
+                            response.SetField((int)ESAField.SAF_PULSAR_TAGS, value);
                             break;
                         case ESAField.SAF_AMOUNT_FEE:
                             response.AmountFee = value;
@@ -802,40 +802,40 @@ namespace DC.Shared.Process
                             response.TerminalOutID = value;
                             break;
                         case ESAField.SAF_CURRENT_TIME:
-                            response.SetField(94, value);
+                            response.SetField((int)ESAField.SAF_CURRENT_TIME, value);
                             break;
                         case ESAField.SAF_NEW_PIN_DATA:
-                            response.SetField(95, value);
+                            response.SetField((int)ESAField.SAF_NEW_PIN_DATA, value);
                             break;
                         case ESAField.SAF_PROCESSING_STEP:
-                            response.SetField(96, value);
+                            response.SetField((int)ESAField.SAF_PROCESSING_STEP, value);
                             break;
                         case ESAField.SAF_TRACK3_DATA:
-                            response.SetField(97, value);
+                            response.SetField((int)ESAField.SAF_TRACK3_DATA, value);
                             break;
                         case ESAField.SAF_98_NOT_USED:
-                            response.SetField(98, value);
+                            response.SetField((int)ESAField.SAF_98_NOT_USED, value);
                             break;
                         case ESAField.SAF_99_NOT_USED:
-                            response.SetField(99, value);
+                            response.SetField((int)ESAField.SAF_99_NOT_USED, value);
                             break;
                         case ESAField.SAF_100_NOT_USED:
-                            response.SetField(100, value);
+                            response.SetField((int)ESAField.SAF_100_NOT_USED, value);
                             break;
                         case ESAField.SAF_101_NOT_USED:
-                            response.SetField(101, value);
+                            response.SetField((int)ESAField.SAF_101_NOT_USED, value);
                             break;
                         case ESAField.SAF_102_NOT_USED:
-                            response.SetField(102, value);
+                            response.SetField((int)ESAField.SAF_102_NOT_USED, value);
                             break;
                         case ESAField.SAF_103_NOT_USED:
-                            response.SetField(103, value);
+                            response.SetField((int)ESAField.SAF_103_NOT_USED, value);
                             break;
                         case ESAField.SAF_104_NOT_USED:
-                            response.SetField(104, value);
+                            response.SetField((int)ESAField.SAF_104_NOT_USED, value);
                             break;
                         case ESAField.SAF_105_NOT_USED:
-                            response.SetField(105, value);
+                            response.SetField((int)ESAField.SAF_105_NOT_USED, value);
                             break;
                         case ESAField.SAF_TERM_RESPONSE_STATUS:
                             response.TermResponseStatus = decoder.GetFieldInt(ESAField.SAF_TERM_RESPONSE_STATUS);
