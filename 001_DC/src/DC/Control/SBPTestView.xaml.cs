@@ -817,10 +817,10 @@ namespace DC.Control
                             break;
                     }
                     GetDataFields(outPacket, ref outData);
-                    // For a negative status, the description goes into field 19 of the response.
+                    // For a negative status, the description goes into the response text field (19).
                     if (result < 0)
                     {
-                        outData.fieldValues[19] = statusDescription;
+                        outData.fieldValues[(int)SAOperation.E_FieldID.ID_TEXT_RESPONSE] = statusDescription;
                     }
                 }
             }
