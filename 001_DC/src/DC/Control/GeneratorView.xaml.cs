@@ -141,13 +141,9 @@ namespace DC.Control
         /// <returns>return null when not valid</returns>
         public string GetCurrentLogClearTime(string logClearTime)
         {
-            var ret = logClearTime;
+            var verified = int.TryParse(logClearTime, out int n);
 
-            var verified = int.TryParse(ret, out int n);
-
-            var tmp = verified && n > 0 && n <= 365;
-
-            return tmp ? n.ToString() : null;
+            return verified && n > 0 && n <= 365 ? n.ToString() : null;
         }
 
         /// <summary>
@@ -182,16 +178,16 @@ namespace DC.Control
             dev.Connection.Baudrate = ((ComboboxItem<PortBaudrate>)this.BaudrateComboBox.SelectedItem).EnumItem;
 
             //There are spaces in the ipaddress field => remove char(' ') and change char(',') to char('.')
-            var tmpIpcBase = this.IpAddressMaskedTextBox.Text.Replace(" ", string.Empty).Replace(",", ".");
+            var ipAddress = this.IpAddressMaskedTextBox.Text.Replace(" ", string.Empty).Replace(",", ".");
 
             //rmove preceding 0 's in ipaddr groups
-            var newestIpcBase = this.RemoveLeadingNullsFromOctets(tmpIpcBase);
+            var trimmedIpAddress = this.RemoveLeadingNullsFromOctets(ipAddress);
 
             //gor the same type of treatment like the ip addr => removes leading space. removes leading 0
-            var tmpIpcPort = this.IpPortMaskedTextBox.Text.TrimStart(' ').TrimStart('0');
+            var ipPort = this.IpPortMaskedTextBox.Text.TrimStart(' ').TrimStart('0');
 
             //set sacureIp string, regardless of type
-            dev.Connection.IpAddres = $"{newestIpcBase}:{tmpIpcPort}";
+            dev.Connection.IpAddres = $"{trimmedIpAddress}:{ipPort}";
 
             //ssl configuration
             var output = configuration.Output;
@@ -338,19 +334,19 @@ namespace DC.Control
         {
             var ret = false;
 
-            var na = this.IpAddressMaskedTextBox.Text.Replace("_", string.Empty).Replace(",", ".").Split('.');
+            var octets = this.IpAddressMaskedTextBox.Text.Replace("_", string.Empty).Replace(",", ".").Split('.');
 
-            if (na.Length != 4)//if not quad, false
+            if (octets.Length != 4)//if not quad, false
             {
                 return ret;
             }
 
             int i = 0;
-            for (; i < na.Length; i++)
+            for (; i < octets.Length; i++)
             {
                 try
                 {
-                    Convert.ToByte(na[i]);
+                    Convert.ToByte(octets[i]);
                 }
                 catch
                 {
@@ -358,7 +354,7 @@ namespace DC.Control
                 }
             }
 
-            if (i == na.Length)//if all characters are proper, true
+            if (i == octets.Length)//if all characters are proper, true
             { 
                 ret = true;
             }
