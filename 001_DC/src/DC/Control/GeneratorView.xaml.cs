@@ -407,10 +407,10 @@ namespace DC.Control
                 Type t = null;
                 try
                 {
-                    Assembly PlugInLib = Assembly.LoadFrom(file);
-                    if (PlugInLib != null)
+                    Assembly plugInLib = Assembly.LoadFrom(file);
+                    if (plugInLib != null)
                     {
-                        t = PlugInLib.GetType(Path.GetFileNameWithoutExtension(file) + ".DCPlugIn", false, true);
+                        t = plugInLib.GetType(Path.GetFileNameWithoutExtension(file) + ".DCPlugIn", false, true);
                     }
                 }
                 catch (Exception)
@@ -602,23 +602,23 @@ namespace DC.Control
 
             if ((ipAddressMaskedTextBox.Text.Length < 15 && char.IsNumber(e.Text[0])) || e.Text[0].Equals('.'))
             {
-                int tmpN = 256;
+                int octet = 256;
                 string newTxt = ipAddressMaskedTextBox.Text.Insert(ipAddressMaskedTextBox.CaretIndex, e.Text);
                 selStart = selStart + 1;
                 var cntDot = newTxt.Count(x => x == '.');
                 var parts = newTxt.Split('.');
                 for (int i = 0; i < 4 && i < parts.Length; i++)
                 {
-                    if (tmpN < 256)
+                    if (octet < 256)
                     {
                         fullText += ".";
                         selStart = selStart + 1;
                     }
                     if (!string.IsNullOrEmpty(parts[i]))
                     {
-                        if (int.TryParse(parts[i], out tmpN))
+                        if (int.TryParse(parts[i], out octet))
                         {
-                            if (tmpN < 256)
+                            if (octet < 256)
                             {
                                 fullText += parts[i];
                                 if (parts[i].Length == 3 && i == parts.Length - 1 && i < 3)
@@ -653,13 +653,13 @@ namespace DC.Control
             }
 
             TextBox ipPortMaskedTextBox = sender as TextBox;
-            var newTxt = -1;
+            var port = -1;
 
             //parse fails, set to "" and remove
-            if (int.TryParse(ipPortMaskedTextBox.Text.Insert(ipPortMaskedTextBox.CaretIndex, e.Text), out newTxt))
+            if (int.TryParse(ipPortMaskedTextBox.Text.Insert(ipPortMaskedTextBox.CaretIndex, e.Text), out port))
             {
                 //range checking (0, 65535)
-                if (newTxt < 0 || newTxt > 65535)
+                if (port < 0 || port > 65535)
                 {
                     e.Handled = true;
                     return;
@@ -676,12 +676,12 @@ namespace DC.Control
         {
             try
             {
-                IPlugin tmpPlugin;
-                this.pluginList.TryGetValue(this.PluginComboBox.SelectedItem.ToString(), out tmpPlugin);
+                IPlugin plugin;
+                this.pluginList.TryGetValue(this.PluginComboBox.SelectedItem.ToString(), out plugin);
 
-                if (tmpPlugin != null)
+                if (plugin != null)
                 {
-                    tmpPlugin.GetConfigForm().ShowDialog();
+                    plugin.GetConfigForm().ShowDialog();
                 }
             }
             catch { }
