@@ -51,26 +51,26 @@ namespace DC.Control
         {
 
             //get the coms
-            string[] closed_portnames = System.IO.Ports.SerialPort.GetPortNames();
+            string[] portNames = System.IO.Ports.SerialPort.GetPortNames();
 
-            var tmpbase = ConnectionType.COM.ToString();
-            var tmpresult = new List<string>();
+            var comPrefix = ConnectionType.COM.ToString();
+            var comList = new List<string>();
 
-            foreach (var i in Enumerable.Range(1, 10)) tmpresult.Add($"{tmpbase}{i}");
+            foreach (var i in Enumerable.Range(1, 10)) comList.Add($"{comPrefix}{i}");
 
             //add what is got to the base
-            foreach (var pn in closed_portnames)
+            foreach (var pn in portNames)
             {
-                if (!tmpresult.Contains(pn))
+                if (!comList.Contains(pn))
                 {
-                    tmpresult.Add(pn);
+                    comList.Add(pn);
                 }
             }
 
             //add to ui
-            foreach (var i in tmpresult)
+            foreach (var comPort in comList)
             {
-                this.PortNumberComboBox.Items.Add(i);
+                this.PortNumberComboBox.Items.Add(comPort);
             }
         }
 

@@ -87,10 +87,10 @@ namespace DC.Control
         {
             using (var searcher = new ManagementObjectSearcher("SELECT * FROM Win32_PnPEntity WHERE Caption like '%(COM%'"))
             {
-                foreach (var ports in searcher.Get())
+                foreach (var device in searcher.Get())
                 {
-                    string caption = (string)ports.GetPropertyValue("Caption");
-                    string manufacturer = (string)ports.GetPropertyValue("Manufacturer");
+                    string caption = (string)device.GetPropertyValue("Caption");
+                    string manufacturer = (string)device.GetPropertyValue("Manufacturer");
 
                     string paxManufacturer = "pax";                    // Паксники
                     string verifoneManufacturer = @"verifone";              // Verifone (через тот же рамулятор паксников)
