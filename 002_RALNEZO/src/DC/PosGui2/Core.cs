@@ -98,7 +98,7 @@ namespace DC.PosGui2
 
         public IPEndPoint ListenAddress { get; private set; }
 
-        private MainViewModel _parentForm;
+        private MainViewModel _mainViewModel;
 
         private RouteBox _dlg = null;
         private Point _dlgPos;
@@ -110,10 +110,10 @@ namespace DC.PosGui2
         private volatile bool _needStops;
         private readonly AutoResetEvent _accepted = new AutoResetEvent(false);
 
-        public Core(MainViewModel parentform)
+        public Core(MainViewModel mainViewModel)
         {
-            _parentForm = parentform;
-            _dlgPos = _parentForm.dlgLoc;
+            _mainViewModel = mainViewModel;
+            _dlgPos = _mainViewModel.dlgLoc;
             Error = Err.Init;
             _currentState = State.NoInit;
             _needStops = false;
@@ -131,7 +131,7 @@ namespace DC.PosGui2
             if (Load(configFile) && GetAddres())
             {
                 _currentState = State.Off;
-                _parentForm.ListenAddress = Configuration.Listen;
+                _mainViewModel.ListenAddress = Configuration.Listen;
             }
             else
             {
@@ -176,7 +176,7 @@ namespace DC.PosGui2
                 tcpListener.Start();
                 Thread thread = new Thread(this.Process);
                 thread.Start(tcpListener);
-                _parentForm.CurrentIcon = IconsType.Listen;
+                _mainViewModel.CurrentIcon = IconsType.Listen;
             }
             catch (Exception ex)
             {
@@ -195,7 +195,7 @@ namespace DC.PosGui2
                 try { client1 = (oListener as TcpListener).AcceptTcpClient(); }
                 finally { _accepted.Set(); }
                 this.MakeTransaction(client1);
-                _parentForm.CurrentIcon = IconsType.Listen;
+                _mainViewModel.CurrentIcon = IconsType.Listen;
             }
             catch (SocketException ex)
             {
@@ -248,7 +248,7 @@ namespace DC.PosGui2
                 return _dlg.GetLocation();
             }
 
-            if (_parentForm != null)
+            if (_mainViewModel != null)
             {
                 return _dlgPos;
             }
@@ -481,24 +481,24 @@ namespace DC.PosGui2
             switch (itype)
             {
                 case 1:
-                    _parentForm.CurrentIcon = IconsType.ShowMessage;
+                    _mainViewModel.CurrentIcon = IconsType.ShowMessage;
                     strAddData = null;
                     return ShowInfoBox(strData, timeoutSec);
                 case 2:
-                    _parentForm.CurrentIcon = IconsType.ShowMessage;
+                    _mainViewModel.CurrentIcon = IconsType.ShowMessage;
                     strAddData = null;
                     return ShowMessageBox(strData, timeoutSec);
                 case 3:
-                    _parentForm.CurrentIcon = IconsType.ShowList;
+                    _mainViewModel.CurrentIcon = IconsType.ShowList;
                     return ShowListBox(strData, ref strAddData, timeoutSec);
                 case 4:
-                    _parentForm.CurrentIcon = IconsType.ShowEdit;
+                    _mainViewModel.CurrentIcon = IconsType.ShowEdit;
                     return ShowEditBox(strData, ref strAddData, timeoutSec);
                 case 5:
                     strAddData = null;
                     return ShowPrintBox(strData);
                 case 7:
-                    _parentForm.CurrentIcon = IconsType.ShowMessage;
+                    _mainViewModel.CurrentIcon = IconsType.ShowMessage;
                     strAddData = null;
                     return CloseBox();
             }
