@@ -43,9 +43,9 @@ namespace DC.PosGui2
                     this.textBox1.Text = value;
                     this.textBox1.SelectionLength = 0;
                 }
-                catch (Exception Exc)
+                catch (Exception ex)
                 {
-                    this.textBox1.Text = "Error text: " + Exc.Message;
+                    this.textBox1.Text = "Error text: " + ex.Message;
                 }
             }
         }
@@ -191,10 +191,10 @@ namespace DC.PosGui2
         {
             try
             {
-                TcpClient client1;
-                try { client1 = (oListener as TcpListener).AcceptTcpClient(); }
+                TcpClient client;
+                try { client = (oListener as TcpListener).AcceptTcpClient(); }
                 finally { _accepted.Set(); }
-                this.MakeTransaction(client1);
+                this.MakeTransaction(client);
                 _mainViewModel.CurrentIcon = IconsType.Listen;
             }
             catch (SocketException ex)
@@ -208,14 +208,14 @@ namespace DC.PosGui2
         private Thread threadWorker;
         private void Process(object oListener)
         {
-            TcpListener iListener = oListener as TcpListener;
-            if (iListener != null)
+            TcpListener listener = oListener as TcpListener;
+            if (listener != null)
             {
                 while (!_needStops)
                 {
                     try
                     {
-                        if (iListener.Pending())
+                        if (listener.Pending())
                         {
                             threadWorker = new Thread(new ParameterizedThreadStart(Worker));
                             threadWorker.Start(oListener);
@@ -231,7 +231,7 @@ namespace DC.PosGui2
                         Trace.TraceError(ex.ToString());
                     }
                 }
-                iListener.Stop();
+                listener.Stop();
             }
         }
 
@@ -273,40 +273,40 @@ namespace DC.PosGui2
                     try
                     {
                         // парсинг запроса
-                        int CodeAnswer = 1; // Ok
-                        String AddAnswer = null; // дополнительные данные
+                        int codeAnswer = 1; // Ok
+                        String addAnswer = null; // дополнительные данные
                         XmlNode uid = null;
                         XmlNode type = null;
                         String strXml = System.Text.Encoding.GetEncoding(Configuration.CodePage).GetString(
                                           buffer);
                         XmlDocument domDoc = new XmlDocument();
                         domDoc.LoadXml(strXml);
-                        XmlNode reg = domDoc.SelectSingleNode("request");
-                        if (reg != null && !string.IsNullOrEmpty(reg.InnerText))
+                        XmlNode request = domDoc.SelectSingleNode("request");
+                        if (request != null && !string.IsNullOrEmpty(request.InnerText))
                         {
-                            uid = reg.SelectSingleNode("uid");
-                            type = reg.SelectSingleNode("type");
+                            uid = request.SelectSingleNode("uid");
+                            type = request.SelectSingleNode("type");
                             if (type != null && !string.IsNullOrEmpty(type.InnerText))
                             {
                                 int timeout = 10;
-                                XmlNode data = reg.SelectSingleNode("data");
-                                XmlNode time = reg.SelectSingleNode("timeout");
+                                XmlNode data = request.SelectSingleNode("data");
+                                XmlNode time = request.SelectSingleNode("timeout");
                                 if (time != null && !string.IsNullOrEmpty(time.InnerText))
                                 {
                                     Int32.TryParse(time.InnerText, out timeout);
                                 }
                                 if (data != null && !string.IsNullOrEmpty(data.InnerText))
                                 {
-                                    XmlNode inst = reg.SelectSingleNode("adata");
-                                    if (inst != null)
+                                    XmlNode adata = request.SelectSingleNode("adata");
+                                    if (adata != null)
                                     {
-                                        AddAnswer = inst.InnerText;
+                                        addAnswer = adata.InnerText;
                                     }
-                                    CodeAnswer = ShowMessage(type.InnerText, data.InnerText, ref AddAnswer, timeout);
+                                    codeAnswer = ShowMessage(type.InnerText, data.InnerText, ref addAnswer, timeout);
                                 }
                                 else if (type.InnerText.Equals("7"))
                                 {
-                                    CodeAnswer = ShowMessage(type.InnerText, data != null ? data.InnerText : null, ref AddAnswer, timeout);
+                                    codeAnswer = ShowMessage(type.InnerText, data != null ? data.InnerText : null, ref addAnswer, timeout);
                                 }
                                 else
                                 {
@@ -324,39 +324,39 @@ namespace DC.PosGui2
                         }
 
                         // Подготовка ответа
-                        if (CodeAnswer != 306) // 306 - закрытие работающего окна, ответ не отправляется
+                        if (codeAnswer != (int)DialogResults.Close) // 306 - закрытие работающего окна, ответ не отправляется
                         {
                             var rsp = new XmlDocument();
                             XmlNode newNode = rsp.CreateElement("response");
                             rsp.AppendChild(newNode);
-                            XmlNode type1;
+                            XmlNode node;
                             if (type != null)
                             {
-                                type1 = rsp.CreateElement("type");
-                                type1.InnerText = type.InnerText;
-                                newNode.AppendChild(type1);
+                                node = rsp.CreateElement("type");
+                                node.InnerText = type.InnerText;
+                                newNode.AppendChild(node);
                             }
 
                             if (uid != null)
                             {
-                                type1 = rsp.CreateElement("uid");
-                                type1.InnerText = uid.InnerText;
-                                newNode.AppendChild(type1);
+                                node = rsp.CreateElement("uid");
+                                node.InnerText = uid.InnerText;
+                                newNode.AppendChild(node);
                             }
 
-                            type1 = rsp.CreateElement("data");
-                            type1.InnerText = CodeAnswer.ToString();
-                            newNode.AppendChild(type1);
+                            node = rsp.CreateElement("data");
+                            node.InnerText = codeAnswer.ToString();
+                            newNode.AppendChild(node);
 
-                            if (!String.IsNullOrEmpty(AddAnswer))
+                            if (!String.IsNullOrEmpty(addAnswer))
                             {
-                                type1 = rsp.CreateElement("adata");
-                                type1.InnerText = AddAnswer.ToString();
-                                newNode.AppendChild(type1);
+                                node = rsp.CreateElement("adata");
+                                node.InnerText = addAnswer;
+                                newNode.AppendChild(node);
                             }
                             Trace.TraceError(rsp.InnerXml);
-                            byte[] Data = System.Text.Encoding.GetEncoding(Configuration.CodePage).GetBytes(rsp.InnerXml);
-                            client.GetStream().Write(Data, 0, Data.Length);
+                            byte[] bytes = System.Text.Encoding.GetEncoding(Configuration.CodePage).GetBytes(rsp.InnerXml);
+                            client.GetStream().Write(bytes, 0, bytes.Length);
                         }
                         else
                         {
@@ -440,12 +440,10 @@ namespace DC.PosGui2
                 return false;
             }
 
-            var c = connection;
-
             // If there is some data available, it means that
             // the socket is alive, because the other end
             // sent some data
-            if (c.Available != 0)
+            if (connection.Available != 0)
             {
                 return true;
             }
@@ -453,13 +451,13 @@ namespace DC.PosGui2
             // We then check the RemoteEndpoint if it makes sense to test
             // it (we don't want to test "empty" sockets
             Byte[] emptyAddress = new Byte[] { 0, 0, 0, 0 };
-            var remoteEndPoint = c.Client.RemoteEndPoint as IPEndPoint;
+            var remoteEndPoint = connection.Client.RemoteEndPoint as IPEndPoint;
             if (remoteEndPoint != null && remoteEndPoint.Address != null && !remoteEndPoint.Address.Equals(new IPAddress(emptyAddress)))
             {
                 // And finally test the connection!
                 // Poll returns true with no data available
                 // when the other end has closed the connection
-                if (c.Client.Poll(500, SelectMode.SelectRead) && c.Available == 0)
+                if (connection.Client.Poll(500, SelectMode.SelectRead) && connection.Available == 0)
                 {
                     // Testing the connection failed
                     return false;
@@ -472,13 +470,13 @@ namespace DC.PosGui2
         private int ShowMessage(string type, string strData, ref String strAddData, int timeoutSec)
         {
             int iRes = 0;
-            int itype = 0;
-            if (!Int32.TryParse(type, out itype))
+            int msgType = 0;
+            if (!Int32.TryParse(type, out msgType))
             {
                 Trace.TraceError("Unsupported message type: {0}", type);
                 return 1;
             }
-            switch (itype)
+            switch (msgType)
             {
                 case 1:
                     _mainViewModel.CurrentIcon = IconsType.ShowMessage;
@@ -509,15 +507,15 @@ namespace DC.PosGui2
         private int ShowMessageBox(string strData, int timeout)
         {
             int iRes = 0;
-            var MesData = new MessageData(MessageData.EType.Message);
-            if (MesData.Parse(strData) == 0)
+            var mesData = new MessageData(MessageData.EType.Message);
+            if (mesData.Parse(strData) == 0)
             {
                 var dlg = new RouteMessageBox();
                 dlg.SetLocation(getDlgLocation());
                 _dlg = dlg;
                 dlg.SetSettings(Configuration);
-                MesData.TimeoutSec = timeout;
-                dlg.Process(MesData);
+                mesData.TimeoutSec = timeout;
+                dlg.Process(mesData);
                 switch (dlg.DlgResult)
                 {
                     case DialogResults.Ok:
@@ -539,7 +537,7 @@ namespace DC.PosGui2
                         iRes = 32;
                         break;
                     case DialogResults.Close:
-                        iRes = 306; // > 306 < - закрытие работающего окна
+                        iRes = (int)DialogResults.Close; // > 306 < - закрытие работающего окна
                         break;
                 }
             }
@@ -550,15 +548,15 @@ namespace DC.PosGui2
         private int ShowInfoBox(string strData, int timeout)
         {
             int iRes = 0;
-            var MesData = new MessageData(MessageData.EType.Info);
-            if (MesData.Parse(strData) == 0)
+            var mesData = new MessageData(MessageData.EType.Info);
+            if (mesData.Parse(strData) == 0)
             {
                 var dlg = new RouteInfoBox();
                 dlg.SetLocation(getDlgLocation());
                 _dlg = dlg;
                 dlg.SetSettings(Configuration);
-                MesData.TimeoutSec = timeout;
-                dlg.Process(MesData);
+                mesData.TimeoutSec = timeout;
+                dlg.Process(mesData);
             }
             return iRes;
         }
@@ -589,15 +587,15 @@ namespace DC.PosGui2
         private int ShowListBox(string strData, ref string strAddData, int timeoutSec)
         {
             int iRes = 0;
-            var MesData = new MessageData(MessageData.EType.List);
-            if (MesData.Parse(strData, strAddData) == 0)
+            var mesData = new MessageData(MessageData.EType.List);
+            if (mesData.Parse(strData, strAddData) == 0)
             {
                 var dlg = new RouteListBox();
                 dlg.SetLocation(getDlgLocation());
                 _dlg = dlg;
                 dlg.SetSettings(Configuration);
-                MesData.TimeoutSec = timeoutSec;
-                dlg.Process(MesData);
+                mesData.TimeoutSec = timeoutSec;
+                dlg.Process(mesData);
                 strAddData = dlg.UserData;
                 switch (dlg.DlgResult)
                 {
@@ -620,7 +618,7 @@ namespace DC.PosGui2
                         iRes = 32;
                         break;
                     case DialogResults.Close:
-                        iRes = 306;// > 306 < - закрытие работающего окна
+                        iRes = (int)DialogResults.Close;// > 306 < - закрытие работающего окна
                         break;
                 }
             }
@@ -631,15 +629,15 @@ namespace DC.PosGui2
         private int ShowEditBox(string strData, ref string strAddData, int timeoutSec)
         {
             int iRes = 0;
-            var MesData = new MessageData(MessageData.EType.Edit);
-            if (MesData.Parse(strData, strAddData) == 0)
+            var mesData = new MessageData(MessageData.EType.Edit);
+            if (mesData.Parse(strData, strAddData) == 0)
             {
                 var dlg = new RouteEditBox();
                 dlg.SetLocation(getDlgLocation());
                 _dlg = dlg;
                 dlg.SetSettings(Configuration);
-                MesData.TimeoutSec = timeoutSec;
-                dlg.Process(MesData);
+                mesData.TimeoutSec = timeoutSec;
+                dlg.Process(mesData);
                 strAddData = dlg.UserData;
                 switch (dlg.DlgResult)
                 {
@@ -665,7 +663,7 @@ namespace DC.PosGui2
                         iRes = 64;
                         break;
                     case DialogResults.Close:
-                        iRes = 306;// > 306 < - закрытие работающего окна
+                        iRes = (int)DialogResults.Close;// > 306 < - закрытие работающего окна
                         break;
                 }
             }
