@@ -41,7 +41,7 @@ namespace WpfCommonInstaller
 
         protected override void Run()
         {
-            Engine.Log(LogLevel.Verbose, $"Start Application");
+            Engine.Log(LogLevel.Verbose, "Start Application");
 
             // Initialize must run before detection starts, because every detection handler looks
             // packages up in ParamsModel.Packages.
@@ -153,7 +153,7 @@ namespace WpfCommonInstaller
         {
             try
             {
-                Engine.Log(LogLevel.Verbose, $"Initialize");
+                Engine.Log(LogLevel.Verbose, "Initialize");
 
                 // This is only the default. ParseCommandLine runs after detection and may replace
                 // it.
@@ -178,7 +178,7 @@ namespace WpfCommonInstaller
                 var bundleName = xBootstrapperApplicationData.Attribute("DisplayName").Value;
 
 
-                Engine.Log(LogLevel.Verbose, $"Get WixMbaPrereqInformation");
+                Engine.Log(LogLevel.Verbose, "Get WixMbaPrereqInformation");
 
                 var wixMbaPrereqInformation = new List<MbaPrereqPackageViewModel>();
 
@@ -191,7 +191,7 @@ namespace WpfCommonInstaller
                 }
 
 
-                Engine.Log(LogLevel.Verbose, $"Get WixPackageProperties");
+                Engine.Log(LogLevel.Verbose, "Get WixPackageProperties");
 
                 var packages = new List<PackageViewModel>();
 
