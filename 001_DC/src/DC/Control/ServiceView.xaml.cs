@@ -631,7 +631,7 @@ namespace DC.Control
         private void DCUpdaterButton_Click(object sender, RoutedEventArgs e)
         {
             string dcControlDir = PathsHelper.GetInstallFolder();
-            string updaterDir = $"updater";
+            string updaterDir = "updater";
             var tmp = Path.DirectorySeparatorChar;
             var updaterExe = Path.Combine(dcControlDir, $"{updaterDir}{tmp}DCUpdater.exe");
             if (File.Exists(updaterExe))
