@@ -172,10 +172,10 @@ namespace WpfCommonInstaller
 
                 // Throws if WixBundleProperties or its DisplayName attribute is absent. The catch
                 // below shows the error, logs it and rethrows it.
-                var xBootstrapperApplicationData =
+                var xBundleProperties =
                     xApplicationData.Element(ManifestNamespace + "WixBundleProperties");
 
-                var bundleName = xBootstrapperApplicationData.Attribute("DisplayName").Value;
+                var bundleName = xBundleProperties.Attribute("DisplayName").Value;
 
 
                 Engine.Log(LogLevel.Verbose, "Get WixMbaPrereqInformation");
@@ -195,12 +195,12 @@ namespace WpfCommonInstaller
 
                 var packages = new List<PackageViewModel>();
 
-                foreach (var sidePackage in
+                foreach (var xPackage in
                     xApplicationData.Descendants(ManifestNamespace + "WixPackageProperties"))
                 {
-                    Engine.Log(LogLevel.Verbose, $"WixPackageProperties:{sidePackage}");
+                    Engine.Log(LogLevel.Verbose, $"WixPackageProperties:{xPackage}");
 
-                    var package = new PackageViewModel(sidePackage);
+                    var package = new PackageViewModel(xPackage);
 
                     // Netfx35Full is never added to Packages, so the detection handlers ignore
                     // events for it.
@@ -321,12 +321,8 @@ namespace WpfCommonInstaller
                 Version = e.Version
             };
 
-            var version = e.Version;
-            var productCode = e.ProductCode;
-            var operation = e.Operation;
-
             Engine.Log(LogLevel.Verbose,
-                $"ExistingBundleDetected : ProductCode = {productCode}, Version = {version}, Operation = {operation}");
+                $"ExistingBundleDetected : ProductCode = {e.ProductCode}, Version = {e.Version}, Operation = {e.Operation}");
         }
 
         private void SetPackageDetectedState(object sender, DetectPackageCompleteEventArgs e)
@@ -461,10 +457,7 @@ namespace WpfCommonInstaller
         /// </summary>
         private void ParseCommandLine()
         {
-
-            var command = Command;
-
-            foreach (string arg in command.GetCommandLineArgs())
+            foreach (string arg in Command.GetCommandLineArgs())
             {
                 if (arg.StartsWith("InstallFolder=",
                     System.StringComparison.InvariantCultureIgnoreCase))
