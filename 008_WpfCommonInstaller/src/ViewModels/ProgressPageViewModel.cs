@@ -31,9 +31,8 @@ namespace WpfCommonInstaller.ViewModels
         {
             CancelCommand = new RelayCommand(Cancel);
             _bootstrapper = shell.Bootstrapper;
-            ParamsModel paramsModel = shell.Bootstrapper.ParamsModel;
             _bootstrapper.Engine.Log(LogLevel.Verbose,
-                "ProgressPage Open, Action= " + paramsModel.ActionType);
+                "ProgressPage Open, Action= " + shell.Bootstrapper.ParamsModel.ActionType);
 
             // Repair and Configure leave OperationText unset. Any other action value throws, so a
             // new InstallActionType needs a case here.
