@@ -95,15 +95,15 @@ namespace DC.Updater.ViewModels
         /// </summary>
         internal void UploadLog()
         {
-            string pname = PathsHelper.GetInstallFolder();
-            string dcUpdaterLogPath = Path.Combine(pname, "updater");
+            string installFolder = PathsHelper.GetInstallFolder();
+            string dcUpdaterLogPath = Path.Combine(installFolder, "updater");
             string tempDirectory = Path.GetTempPath();
             string logFilesName = "DCUpdaterLogs";
             string zipExt = ".zip";
             string zipName = logFilesName + zipExt;
             string exportFilePath = Path.Combine(tempDirectory, zipName);
             string tempFolder = Path.Combine(tempDirectory, logFilesName);
-            string dcServiceLogPath = PathsHelper.Combine(pname, "Service", "log");
+            string dcServiceLogPath = PathsHelper.Combine(installFolder, "Service", "log");
 
             LogHelper.GetTrace.TraceInformation("Выгрузка логов");
             try
@@ -131,13 +131,13 @@ namespace DC.Updater.ViewModels
                     File.Copy(file, Path.Combine(logsDir.FullName, Path.GetFileName(file)), true);
                 }
                 // The updater configuration is always copied; if it is missing, the run aborts.
-                File.Copy(PathsHelper.Combine(pname, MainWindowModel.configFolderName, MainWindowModel.configFileName),
+                File.Copy(PathsHelper.Combine(installFolder, MainWindowModel.configFolderName, MainWindowModel.configFileName),
                     Path.Combine(logsDir.FullName, Path.GetFileName(MainWindowModel.configFileName)), true);
 
                 //if exists config DC service
                 if (MainWindowModel.GetDCServiceConfig() != null)
                 {
-                    File.Copy(Path.Combine(pname, "Service\\config\\Connector.xml"),
+                    File.Copy(Path.Combine(installFolder, "Service\\config\\Connector.xml"),
                     Path.Combine(logsDir.FullName, Path.GetFileName("Service\\config\\Connector.xml")), true);
                     if (!string.IsNullOrEmpty(MainWindowModel.GetDCServiceConfig().Configuration.Path))
                     {
@@ -212,8 +212,8 @@ namespace DC.Updater.ViewModels
                                             foldersForCreate.SetValue(MainWindowModel.Configuration.OrgGUID + "_" + ((int)(DateTime.UtcNow - new DateTime(1970, 1, 1)).TotalSeconds).ToString() + zipExt, foldersForCreate.Length - 1);
                                             // SFTP paths need '/', so '\' separators are
                                             // swapped.
-                                            var res = PathsHelper.Combine(foldersForCreate).Replace('\\', '/');
-                                            client.UploadFile(fs, res, callBack);
+                                            var remotePath = PathsHelper.Combine(foldersForCreate).Replace('\\', '/');
+                                            client.UploadFile(fs, remotePath, UploadProgress);
                                             // This is set only when UploadFile returns without
                                             // throwing, and deletion depends on it.
                                             uploaded = true;
@@ -319,7 +319,7 @@ namespace DC.Updater.ViewModels
         /// <summary>
         /// SSH.NET passes the byte count uploaded so far.
         /// </summary>
-        private void callBack(ulong obj)
+        private void UploadProgress(ulong obj)
         {
             LogHelper.GetTrace.TraceError("callBack {0}", new object[] { obj });
         }
