@@ -138,10 +138,10 @@ namespace RALNEZO.ServiceGUI
                 server.Start();
 
                 // Get a client connection.
-                Thread ot = new Thread(Process);
+                Thread thread = new Thread(Process);
                 // A new Thread is a foreground thread, so the process stays alive until Process
                 // returns after Stop.
-                ot.Start(server);
+                thread.Start(server);
 
 
                 // изменяем значёк, анимируем
@@ -243,24 +243,24 @@ namespace RALNEZO.ServiceGUI
                         string strQuery = Encoding.GetEncoding(_cnf.CodePage).GetString(buffer);
                         var xDoc = new XmlDocument();
                         xDoc.LoadXml(strQuery);
-                        XmlNode node1 = xDoc.SelectSingleNode("request");
+                        XmlNode requestNode = xDoc.SelectSingleNode("request");
                         // A <request> whose text content is empty is treated as missing.
-                        if ((node1 != null) && (!string.IsNullOrEmpty(node1.InnerText)))
+                        if ((requestNode != null) && (!string.IsNullOrEmpty(requestNode.InnerText)))
                         {
-                            nuid = node1.SelectSingleNode("uid");
-                            ntype = node1.SelectSingleNode("type");
+                            nuid = requestNode.SelectSingleNode("uid");
+                            ntype = requestNode.SelectSingleNode("type");
                             if ((ntype != null) && (!string.IsNullOrEmpty(ntype.InnerText)))
                             {
                                 int timeoutSec = 10;
-                                XmlNode ndata = node1.SelectSingleNode("data");
-                                XmlNode ntimeout = node1.SelectSingleNode("timeout");
+                                XmlNode ndata = requestNode.SelectSingleNode("data");
+                                XmlNode ntimeout = requestNode.SelectSingleNode("timeout");
                                 // A non-numeric <timeout> gives 0 rather than 10, because TryParse
                                 // sets its out argument to 0 when it fails.
                                 if ((ntimeout != null) && (!string.IsNullOrEmpty(ntimeout.InnerText)))
                                     int.TryParse(ntimeout.InnerText, out timeoutSec);
                                 if ((ndata != null) && (!string.IsNullOrEmpty(ndata.InnerText)))
                                 {
-                                    XmlNode nAddData = node1.SelectSingleNode("adata");
+                                    XmlNode nAddData = requestNode.SelectSingleNode("adata");
                                     if (nAddData != null)
                                     {
                                         strAddData = nAddData.InnerText;
@@ -293,15 +293,15 @@ namespace RALNEZO.ServiceGUI
                         xmlResponse.AppendChild(rootNode);
                         if (ntype != null)
                         {
-                            XmlNode node2 = xmlResponse.CreateElement("type");
-                            node2.InnerText = ntype.InnerText;
-                            rootNode.AppendChild(node2);
+                            XmlNode node = xmlResponse.CreateElement("type");
+                            node.InnerText = ntype.InnerText;
+                            rootNode.AppendChild(node);
                         }
                         if (nuid != null)
                         {
-                            XmlNode node2 = xmlResponse.CreateElement("uid");
-                            node2.InnerText = nuid.InnerText;
-                            rootNode.AppendChild(node2);
+                            XmlNode node = xmlResponse.CreateElement("uid");
+                            node.InnerText = nuid.InnerText;
+                            rootNode.AppendChild(node);
                         }
                         //результат транзакции
                         XmlNode datNode = xmlResponse.CreateElement("data");
@@ -310,7 +310,7 @@ namespace RALNEZO.ServiceGUI
                         if (!string.IsNullOrEmpty(strAddData))
                         {
                             XmlNode nodeAdd = xmlResponse.CreateElement("adata");
-                            nodeAdd.InnerText = strAddData.ToString();
+                            nodeAdd.InnerText = strAddData;
                             rootNode.AppendChild(nodeAdd);
                         }
                         // отправка ответа
