@@ -506,14 +506,14 @@ namespace DC.Shared.Process
             }
             // This walks every field id from SAF_TRX_AMOUNT up to 108 inclusive. Ids with no case
             // below are read and then ignored.
-            for (ESAField qwert = ESAField.SAF_TRX_AMOUNT; (int)qwert < 109; qwert++)
+            for (ESAField field = ESAField.SAF_TRX_AMOUNT; (int)field < 109; field++)
             {
-                string value = decoder.GetField(qwert);
+                string value = decoder.GetField(field);
                 // Empty or missing fields are skipped, so properties already set on the response
                 // keep their previous values instead of being cleared.
                 if (!string.IsNullOrEmpty(value))
                 {
-                    switch (qwert)
+                    switch (field)
                     {
                         case ESAField.SAF_TRX_AMOUNT:
                             response.Amount = value;
@@ -694,97 +694,97 @@ namespace DC.Shared.Process
                             break;
                         // Fill normal values
                         case ESAField.SAF_02_NOT_USED:
-                            response.SetField((int)ESAField.SAF_02_NOT_USED, value);
+                            response.SetField((int)field, value);
                             break;
                         case ESAField.SAF_03_NOT_USED:
-                            response.SetField((int)ESAField.SAF_03_NOT_USED, value);
+                            response.SetField((int)field, value);
                             break;
                         case ESAField.SAF_SETTL_CURRENCY_CODE:
-                            response.SetField((int)ESAField.SAF_SETTL_CURRENCY_CODE, value);
+                            response.SetField((int)field, value);
                             break;
                         case ESAField.SAF_SETTL_DATE_TIME:
-                            response.SetField((int)ESAField.SAF_SETTL_DATE_TIME, value);
+                            response.SetField((int)field, value);
                             break;
                         case ESAField.SAF_20_NOT_USED:
-                            response.SetField((int)ESAField.SAF_20_NOT_USED, value);
+                            response.SetField((int)field, value);
                             break;
                         case ESAField.SAF_22_NOT_USED:
-                            response.SetField((int)ESAField.SAF_22_NOT_USED, value);
+                            response.SetField((int)field, value);
                             break;
                         case ESAField.SAF_HOST_TERMINAL_ID:
-                            response.SetField((int)ESAField.SAF_HOST_TERMINAL_ID, value);
+                            response.SetField((int)field, value);
                             break;
                         case ESAField.SAF_BATCH:
-                            response.SetField((int)ESAField.SAF_BATCH, value);
+                            response.SetField((int)field, value);
                             break;
                         case ESAField.SAF_35_NOT_USED:
-                            response.SetField((int)ESAField.SAF_35_NOT_USED, value);
+                            response.SetField((int)field, value);
                             break;
                         case ESAField.SAF_HOST_ID:
-                            response.SetField((int)ESAField.SAF_HOST_ID, value);
+                            response.SetField((int)field, value);
                             break;
                         case ESAField.SAF_38_NOT_USED:
-                            response.SetField((int)ESAField.SAF_38_NOT_USED, value);
+                            response.SetField((int)field, value);
                             break;
                         case ESAField.SAF_TRACK1_DATA:
-                            response.SetField((int)ESAField.SAF_TRACK1_DATA, value);
+                            response.SetField((int)field, value);
                             break;
                         case ESAField.SAF_45_NOT_USED:
-                            response.SetField((int)ESAField.SAF_45_NOT_USED, value);
+                            response.SetField((int)field, value);
                             break;
                         case ESAField.SAF_CVV2_DATA:
                             response.CVV2 = value;
                             break;
                         case ESAField.SAF_CRYPT_ALG:
-                            response.SetField((int)ESAField.SAF_CRYPT_ALG, value);
+                            response.SetField((int)field, value);
                             break;
                         case ESAField.SAF_CARD_SEQ_NUMBER:
-                            response.SetField((int)ESAField.SAF_CARD_SEQ_NUMBER, value);
+                            response.SetField((int)field, value);
                             break;
                         case ESAField.SAF_58_NOT_USED:
-                            response.SetField((int)ESAField.SAF_58_NOT_USED, value);
+                            response.SetField((int)field, value);
                             break;
                         case ESAField.SAF_CRYPT_DATA:
-                            response.SetField((int)ESAField.SAF_CRYPT_DATA, value);
+                            response.SetField((int)field, value);
                             break;
                         case ESAField.SAF_FILE_NAME:
                             response.FileName = value;
                             break;
                         case ESAField.SAF_FILE_ID:
-                            response.SetField((int)ESAField.SAF_FILE_ID, value);
+                            response.SetField((int)field, value);
                             break;
                         case ESAField.SAF_DEVICE_TYPE:
-                            response.SetField((int)ESAField.SAF_DEVICE_TYPE, value);
+                            response.SetField((int)field, value);
                             break;
                         case ESAField.SAF_CMD_MODE3:
-                            response.SetField((int)ESAField.SAF_CMD_MODE3, value);
+                            response.SetField((int)field, value);
                             break;
                         case ESAField.SAF_DATA_LENGTH:
-                            response.SetField((int)ESAField.SAF_DATA_LENGTH, value);
+                            response.SetField((int)field, value);
                             break;
                         case ESAField.SAF_DATA_MD5:
-                            response.SetField((int)ESAField.SAF_DATA_MD5, value);
+                            response.SetField((int)field, value);
                             break;
                         case ESAField.SAF_RANDOM:
-                            response.SetField((int)ESAField.SAF_RANDOM, value);
+                            response.SetField((int)field, value);
                             break;
                         case ESAField.SAF_DATA_TYPE:
-                            response.SetField((int)ESAField.SAF_DATA_TYPE, value);
+                            response.SetField((int)field, value);
                             break;
                         case ESAField.SAF_FILE_DATE_TIME:
-                            response.SetField((int)ESAField.SAF_FILE_DATE_TIME, value);
+                            response.SetField((int)field, value);
                             break;
                         case ESAField.SAF_MKEY_ID:
-                            response.SetField((int)ESAField.SAF_MKEY_ID, value);
+                            response.SetField((int)field, value);
                             break;
                         case ESAField.SAF_EMV_FLAG:
-                            response.SetField((int)ESAField.SAF_EMV_FLAG, value);
+                            response.SetField((int)field, value);
                             break;
                         case ESAField.SAF_DEVICE_PHIS_NUMBER:
-                            response.SetField((int)ESAField.SAF_DEVICE_PHIS_NUMBER, value);
+                            response.SetField((int)field, value);
                             break;
                         case ESAField.SAF_LOG_FILE_CMD:
-                            response.SetField((int)ESAField.SAF_LOG_FILE_CMD, value);
+                            response.SetField((int)field, value);
                             break;
                         case ESAField.SAF_RESULT_FILE:
                             response.ResultFile = value;
@@ -793,7 +793,7 @@ namespace DC.Shared.Process
                             response.ReportFile = value;
                             break;
                         case ESAField.SAF_PULSAR_TAGS:
-                            response.SetField((int)ESAField.SAF_PULSAR_TAGS, value);
+                            response.SetField((int)field, value);
                             break;
                         case ESAField.SAF_AMOUNT_FEE:
                             response.AmountFee = value;
@@ -802,40 +802,40 @@ namespace DC.Shared.Process
                             response.TerminalOutID = value;
                             break;
                         case ESAField.SAF_CURRENT_TIME:
-                            response.SetField((int)ESAField.SAF_CURRENT_TIME, value);
+                            response.SetField((int)field, value);
                             break;
                         case ESAField.SAF_NEW_PIN_DATA:
-                            response.SetField((int)ESAField.SAF_NEW_PIN_DATA, value);
+                            response.SetField((int)field, value);
                             break;
                         case ESAField.SAF_PROCESSING_STEP:
-                            response.SetField((int)ESAField.SAF_PROCESSING_STEP, value);
+                            response.SetField((int)field, value);
                             break;
                         case ESAField.SAF_TRACK3_DATA:
-                            response.SetField((int)ESAField.SAF_TRACK3_DATA, value);
+                            response.SetField((int)field, value);
                             break;
                         case ESAField.SAF_98_NOT_USED:
-                            response.SetField((int)ESAField.SAF_98_NOT_USED, value);
+                            response.SetField((int)field, value);
                             break;
                         case ESAField.SAF_99_NOT_USED:
-                            response.SetField((int)ESAField.SAF_99_NOT_USED, value);
+                            response.SetField((int)field, value);
                             break;
                         case ESAField.SAF_100_NOT_USED:
-                            response.SetField((int)ESAField.SAF_100_NOT_USED, value);
+                            response.SetField((int)field, value);
                             break;
                         case ESAField.SAF_101_NOT_USED:
-                            response.SetField((int)ESAField.SAF_101_NOT_USED, value);
+                            response.SetField((int)field, value);
                             break;
                         case ESAField.SAF_102_NOT_USED:
-                            response.SetField((int)ESAField.SAF_102_NOT_USED, value);
+                            response.SetField((int)field, value);
                             break;
                         case ESAField.SAF_103_NOT_USED:
-                            response.SetField((int)ESAField.SAF_103_NOT_USED, value);
+                            response.SetField((int)field, value);
                             break;
                         case ESAField.SAF_104_NOT_USED:
-                            response.SetField((int)ESAField.SAF_104_NOT_USED, value);
+                            response.SetField((int)field, value);
                             break;
                         case ESAField.SAF_105_NOT_USED:
-                            response.SetField((int)ESAField.SAF_105_NOT_USED, value);
+                            response.SetField((int)field, value);
                             break;
                         case ESAField.SAF_TERM_RESPONSE_STATUS:
                             response.TermResponseStatus = decoder.GetFieldInt(ESAField.SAF_TERM_RESPONSE_STATUS);
